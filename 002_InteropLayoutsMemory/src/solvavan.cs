@@ -512,6 +512,25 @@ internal struct NativeBlock4E
 	private int data;
 }
 /// <summary>
+/// The native window handle. Public, as NativeBlock16C is, because CreateControl takes and returns
+/// pointers to it.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+public struct ᜬ
+{
+	private int data;
+}
+/// <summary>
+/// The block of extra parameters that CreateControl passes on. Public for the same reason.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+[NativeCppClass]
+public struct es
+{
+	private int data;
+}
+/// <summary>
 /// This type must be public because the public CreateControl takes a pointer to it. C# rejects a
 /// public member whose parameter types are less accessible than the member.
 /// </summary>
