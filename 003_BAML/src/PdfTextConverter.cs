@@ -154,7 +154,7 @@ internal class PdfTextConverter
                     while (position < indexes.Length);
 
                 // get text pagenumber
-                int page = source.GetPageNumber(chars[indexes[0]].Page);
+                int page = source.GetPageNumber(lineGroups[group].Block);
 
                 xml.Append("<line" +
                     " page=" + "\"" + page + "\"" +

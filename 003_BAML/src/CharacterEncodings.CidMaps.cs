@@ -1,0 +1,84 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text.RegularExpressions;
+
+/// <summary>
+/// CID to Unicode for the four CJK collections, from Adobe's UCS2 maps that PdfPig carries as
+/// resources. FontKind ᜁ is GB1 (ᜃ()), ᜂ is CNS1 (iq), ᜃ is Japan1 (ip) and ᜄ is Korea1 (ir).
+/// </summary>
+internal partial class CharacterEncodings {
+	private static Dictionary<int, int> gb1Map, cns1Map, japan1Map, korea1Map;
+
+	private static int ip(int code) {
+		return Lookup(ref japan1Map, "Japan1", code);
+	}
+
+	private static int iq(int code) {
+		return Lookup(ref cns1Map, "CNS1", code);
+	}
+
+	private static int ᜃ(int code) {
+		return Lookup(ref gb1Map, "GB1", code);
+	}
+
+	private static int ir(int code) {
+		return Lookup(ref korea1Map, "Korea1", code);
+	}
+
+	/// <summary>
+	/// The Unicode of the CID, packed as in FontReader.hp, or 0 when the map lacks it. The map is
+	/// read on first use.
+	/// </summary>
+	private static int Lookup(ref Dictionary<int, int> map, string collection, int code) {
+		if (map == null) {
+			map = ReadCidMap(collection);
+		}
+		int value;
+		return map.TryGetValue(code, out value) ? value : 0;
+	}
+
+	private static Dictionary<int, int> ReadCidMap(string collection) {
+		Dictionary<int, int> map = new Dictionary<int, int>();
+		string text;
+		using (Stream stream = typeof(UglyToad.PdfPig.PdfDocument).Assembly.GetManifestResourceStream("UglyToad.PdfPig.Resources.CMap.Adobe-" + collection + "-UCS2"))
+		using (StreamReader reader = new StreamReader(stream)) {
+			text = reader.ReadToEnd();
+		}
+		foreach (Match block in Regex.Matches(text, @"beginbfchar(.*?)endbfchar", RegexOptions.Singleline)) {
+			foreach (Match pair in Regex.Matches(block.Groups[1].Value, @"<(\w+)>\s*<(\w+)>")) {
+				map[Hex(pair.Groups[1].Value)] = Unicode(pair.Groups[2].Value);
+			}
+		}
+		foreach (Match block in Regex.Matches(text, @"beginbfrange(.*?)endbfrange", RegexOptions.Singleline)) {
+			foreach (Match range in Regex.Matches(block.Groups[1].Value, @"<(\w+)>\s*<(\w+)>\s*(?:<(\w+)>|\[([^\]]*)\])")) {
+				int low = Hex(range.Groups[1].Value), high = Hex(range.Groups[2].Value);
+				if (range.Groups[3].Success) {
+					// A range maps to consecutive values from the first.
+					int first = Unicode(range.Groups[3].Value);
+					for (int cid = low; cid <= high; cid++) {
+						map[cid] = first + (cid - low);
+					}
+				}
+				else {
+					MatchCollection values = Regex.Matches(range.Groups[4].Value, @"<(\w+)>");
+					for (int cid = low; cid <= high && cid - low < values.Count; cid++) {
+						map[cid] = Unicode(values[cid - low].Groups[1].Value);
+					}
+				}
+			}
+		}
+		return map;
+	}
+
+	private static int Hex(string digits) {
+		return System.Convert.ToInt32(digits, 16);
+	}
+
+	/// <summary>
+	/// Up to two UTF-16 units: the first in the low 16 bits, the second in the high 16 bits.
+	/// </summary>
+	private static int Unicode(string digits) {
+		int first = Hex(digits.Substring(0, 4));
+		return digits.Length >= 8 ? first | Hex(digits.Substring(4, 4)) << 16 : first;
+	}
+}

@@ -1,0 +1,381 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+
+/// <summary>
+/// A font as the PDF names it.
+/// </summary>
+internal class PdfFont
+{
+    private readonly string baseFont;
+
+    internal PdfFont(string baseFont)
+    {
+        this.baseFont = baseFont;
+    }
+
+    /// <summary>
+    /// the PDF base font name, such as Helvetica-Bold
+    /// </summary>
+    internal string GetName()
+    {
+        return baseFont;
+    }
+}
+
+/// <summary>
+/// The caller's render settings: the PDF's fonts by resource name and font reference.
+/// </summary>
+internal class RenderOptions
+{
+    private readonly Dictionary<string, PdfFont> fonts = new Dictionary<string, PdfFont>();
+
+    /// <summary>
+    /// add the font that the glyphs name by resource name and font reference
+    /// </summary>
+    internal void AddFont(string fontName, int fontRef, PdfFont font)
+    {
+        fonts[fontName + " " + fontRef] = font;
+    }
+
+    /// <summary>
+    /// the font of a glyph; a font that was not added is taken by its name as the base font
+    /// </summary>
+    internal PdfFont GetFont(string fontName, int fontRef)
+    {
+        PdfFont font;
+        if (fonts.TryGetValue(fontName + " " + fontRef, out font))
+            return font;
+
+        return new PdfFont(fontName);
+    }
+}
+
+/// <summary>
+/// A bookmark of the laid-out export.
+/// </summary>
+internal class Bookmark
+{
+    // 1-based section number.
+    internal int Section;
+    // Position in twips.
+    internal int X;
+    internal int Y;
+}
+
+internal class PageOptions
+{
+    internal List<Bookmark> Bookmarks = new List<Bookmark>();
+}
+
+/// <summary>
+/// A line rendered alone and placed as a frame on its page. Bounds are in twips.
+/// </summary>
+internal class OutputPage
+{
+    internal byte[] Content;
+    internal int Left;
+    internal int Top;
+    internal int Width;
+    internal int Height;
+    // 1-based page number.
+    internal int Page;
+    internal int Attributes;
+}
+
+/// <summary>
+/// Writes the line buffer as an RTF document. Fonts and colours are kept across calls, so a
+/// document rendered earlier by the same renderer can be placed in a later one as a frame.
+/// </summary>
+internal class PdfRenderer
+{
+    // The font name that marks a glyph made by the converter itself.
+    private const string DefaultFontMarker = "CREATE_DEFAULT_FONT";
+    private const string DefaultFont = "Times New Roman";
+
+    private readonly List<string> fontNames = new List<string>();
+    private readonly List<int> colors = new List<int>();
+
+    /// <summary>
+    /// render the boxes of the buffer, one section per TextBlock, with frames, bookmarks and
+    /// table rows; bookmarks, pages and columnWidths may be null
+    /// </summary>
+    internal byte[] Render(LineBuffer buffer, List<Bookmark> bookmarks, RenderOptions options, OutputPage[] pages, TextBlock[] sections, int[] columnWidths, string name, uint flags)
+    {
+        StringBuilder body = new StringBuilder();
+        int section = 0;
+        WriteSection(body, sections, 0, pages, bookmarks);
+
+        for (int box = 0; box < buffer.Texts.Length; box++)
+        {
+            string text = buffer.Texts[box].ToString();
+            List<CharFormatList.CharFormat> charFormats = buffer.CharFormats[box].Items;
+            List<int> formatRefs = buffer.ParagraphFormatRefs[box].Items;
+            int paragraph = 0;
+            int charFormat = 0;
+            string currentFormat = null;
+
+            for (int position = 0; position < text.Length; position++)
+            {
+                // A later section starts at its 1-based position in the box that it opened or follows.
+                while (columnWidths != null && section + 1 < sections.Length && section + 1 < columnWidths.Length
+                    && SectionBox(buffer, section + 1) == box && columnWidths[section + 1] == position + 1)
+                {
+                    section++;
+                    body.Append("\\sect");
+                    WriteSection(body, sections, section, pages, bookmarks);
+                }
+
+                if (position == 0 || text[position - 1] == '\n')
+                {
+                    body.Append("\\pard\\plain ");
+                    currentFormat = null;
+                    if (paragraph < formatRefs.Count)
+                        WriteParagraphFormat(body, buffer.ParagraphFormats[box][formatRefs[paragraph]]);
+
+                    paragraph++;
+
+                    RunTable.Entry row = FindRow(buffer.Runs[box], position + 1);
+                    if (row != null)
+                    {
+                        position = WriteRow(body, row, text, charFormats, buffer.Fonts[box], options, sections[section], ref charFormat, ref currentFormat);
+                        continue;
+                    }
+                }
+
+                WriteChar(body, text, position, charFormats, options, ref charFormat, ref currentFormat);
+            }
+        }
+
+        StringBuilder document = new StringBuilder();
+        document.Append("{\\rtf1\\ansi\\deff0{\\fonttbl");
+        for (int font = 0; font < fontNames.Count; font++)
+            document.Append("{\\f" + font + "\\fnil " + Escape(fontNames[font]) + ";}");
+
+        document.Append("}{\\colortbl;");
+        foreach (int color in colors)
+            document.Append("\\red" + (color >> 16 & 0xFF) + "\\green" + (color >> 8 & 0xFF) + "\\blue" + (color & 0xFF) + ";");
+
+        document.Append("}{\\info{\\title " + Escape(name ?? "") + "}}\n");
+        document.Append(body);
+        document.Append("}");
+
+        return Encoding.ASCII.GetBytes(document.ToString());
+    }
+
+    /// <summary>
+    /// the box in which a section's text starts
+    /// </summary>
+    private static int SectionBox(LineBuffer buffer, int section)
+    {
+        int found = 0;
+        for (int box = 0; box < buffer.Targets.Length; box++)
+        {
+            if (buffer.Targets[box] != -1 && buffer.Targets[box] <= section)
+                found = box;
+        }
+
+        return found;
+    }
+
+    /// <summary>
+    /// section definition: page size from PageAreas, margins with the offsets, columns; then the
+    /// frames and bookmarks on the section's page
+    /// </summary>
+    private void WriteSection(StringBuilder body, TextBlock[] sections, int section, OutputPage[] pages, List<Bookmark> bookmarks)
+    {
+        TextBlock block = sections[section];
+        PageRect area = block.PageAreas.Count > 0 ? block.PageAreas[0] : new PageRect(0, 0, 11520, 15840);
+        PageRect margins = block.Margins.Count > 0 ? block.Margins[0] : area;
+
+        body.Append("\\sectd\\pgwsxn" + (area.Right - area.Left) + "\\pghsxn" + (area.Bottom - area.Top)
+            + "\\marglsxn" + (margins.Left - area.Left + block.OffsetX) + "\\margrsxn" + (area.Right - margins.Right)
+            + "\\margtsxn" + (margins.Top - area.Top + block.OffsetY) + "\\margbsxn" + (area.Bottom - margins.Bottom));
+        if (block.Columns > 1)
+            body.Append("\\cols" + block.Columns);
+
+        int last = sections.Length - 1;
+        if (pages != null)
+        {
+            foreach (OutputPage page in pages)
+            {
+                // A frame on a page past the last section goes to the last section.
+                if (page != null && Math.Min(page.Page - 1, last) == section)
+                {
+                    string frame = "\\pard\\pvpg\\phpg\\posx" + page.Left + "\\posy" + page.Top + "\\absw" + page.Width + "\\absh" + page.Height;
+                    string content = Encoding.ASCII.GetString(page.Content);
+                    // The frame takes the content's paragraphs: the body after the header, without
+                    // its section definition and closing brace.
+                    string paragraphs = content.Substring(content.IndexOf("\\pard", content.IndexOf('\n'), StringComparison.Ordinal));
+                    body.Append(paragraphs.Substring(0, paragraphs.Length - 1).Replace("\\pard", frame));
+                    body.Append("\\par");
+                }
+            }
+        }
+
+        if (bookmarks != null)
+        {
+            for (int index = 0; index < bookmarks.Count; index++)
+            {
+                Bookmark bookmark = bookmarks[index];
+                if (bookmark.Section - 1 == section)
+                {
+                    // Bookmark positions are relative to the section's text origin.
+                    body.Append("\\pard\\pvmrg\\phmrg\\posx" + bookmark.X + "\\posy" + bookmark.Y + "\\absw20"
+                        + "{\\*\\bkmkstart bookmark" + (index + 1) + "}{\\*\\bkmkend bookmark" + (index + 1) + "}\\par");
+                }
+            }
+        }
+    }
+
+    private static void WriteParagraphFormat(StringBuilder body, FormatTable.Format format)
+    {
+        body.Append("\\li" + format.Indent + "\\ri" + format.RightIndent + "\\sb" + format.SpaceBefore + "\\sa" + format.SpaceAfter);
+        if (format.Tabs != null)
+        {
+            int[] tabs = (int[])format.Tabs.Clone();
+            Array.Sort(tabs);
+            foreach (int tab in tabs)
+            {
+                if (tab > 0)
+                    body.Append("\\tx" + tab);
+            }
+        }
+
+        if ((format.Flags & 0xC000) == 0xC000)
+            body.Append("\\qj");
+
+        if ((format.Flags & 0x10) != 0)
+            body.Append("\\pagebb");
+
+        body.Append(' ');
+    }
+
+    /// <summary>
+    /// the not yet written row whose first cell starts at the 1-based position
+    /// </summary>
+    private static RunTable.Entry FindRow(RunTable runs, int position)
+    {
+        foreach (RunTable.Entry entry in runs.Entries)
+        {
+            if (entry.Cells.Items.Length > 0 && entry.Cells.Items[0].Number == position)
+                return entry;
+        }
+
+        return null;
+    }
+
+    /// <summary>
+    /// write a table row: each cell's chars in the cell's font; returns the last position written
+    /// </summary>
+    private int WriteRow(StringBuilder body, RunTable.Entry row, string text, List<CharFormatList.CharFormat> charFormats, FontTable fonts, RenderOptions options, TextBlock section, ref int charFormat, ref string currentFormat)
+    {
+        CellList.Cell[] cells = row.Cells.Items;
+        int origin = cells[0].Left;
+        body.Append("\\trowd");
+        foreach (CellList.Cell cell in cells)
+            body.Append("\\cellx" + (cell.Right - origin));
+
+        int end = 0;
+        foreach (CellList.Cell cell in cells)
+        {
+            FontTable.Font font = fonts.Fonts[(int)cell.FontIndex];
+            body.Append("\\pard\\intbl\\plain\\f" + FontIndex(options.GetFont(font.Name, font.Ref)) + "\\fs" + (int)Math.Round(font.Size * 2) + " ");
+            currentFormat = null;
+            end = Math.Min(text.Length, cell.Number - 1 + cell.Length);
+            for (int position = cell.Number - 1; position < end; position++)
+            {
+                if (text[position] != '\n')
+                    WriteChar(body, text, position, charFormats, options, ref charFormat, ref currentFormat);
+            }
+
+            body.Append("\\cell");
+        }
+
+        body.Append("\\row");
+        currentFormat = null;
+        return end - 1;
+    }
+
+    /// <summary>
+    /// write one char of the box, preceded by its char format where that changes
+    /// </summary>
+    private void WriteChar(StringBuilder body, string text, int position, List<CharFormatList.CharFormat> charFormats, RenderOptions options, ref int charFormat, ref string currentFormat)
+    {
+        while (charFormat < charFormats.Count && charFormats[charFormat].Offset < position)
+            charFormat++;
+
+        if (charFormat < charFormats.Count && charFormats[charFormat].Offset == position)
+        {
+            CharFormatList.CharFormat format = charFormats[charFormat];
+            string fontName = format.FontName == DefaultFontMarker ? DefaultFont : options.GetFont(format.FontName, format.FontRef).GetName();
+            StringBuilder control = new StringBuilder("\\plain\\f" + FontIndex(fontName) + "\\fs" + (int)Math.Round(format.Size * 2) + "\\cf" + ColorIndex(format.Color));
+            // twips to half points
+            if (format.VerticalShift > 0)
+                control.Append("\\up" + format.VerticalShift / 10);
+            else if (format.VerticalShift < 0)
+                control.Append("\\dn" + -format.VerticalShift / 10);
+
+            if ((format.Attributes & Glyph.HiddenAttribute) != 0)
+                control.Append("\\v");
+
+            if (control.ToString() != currentFormat)
+            {
+                currentFormat = control.ToString();
+                body.Append(currentFormat + " ");
+            }
+        }
+
+        char character = text[position];
+        if (character == '\n')
+            body.Append("\\par");
+        else if (character == '\t')
+            body.Append("\\tab ");
+        else
+            body.Append(Escape(character.ToString()));
+    }
+
+    private int FontIndex(PdfFont font)
+    {
+        return FontIndex(font.GetName());
+    }
+
+    private int FontIndex(string name)
+    {
+        if (!fontNames.Contains(name))
+            fontNames.Add(name);
+
+        return fontNames.IndexOf(name);
+    }
+
+    /// <summary>
+    /// the colour's 1-based index in the colour table
+    /// </summary>
+    private int ColorIndex(int color)
+    {
+        if (!colors.Contains(color))
+            colors.Add(color);
+
+        return colors.IndexOf(color) + 1;
+    }
+
+    /// <summary>
+    /// RTF text: braces and backslashes escaped, chars past ASCII as \u
+    /// </summary>
+    private static string Escape(string text)
+    {
+        StringBuilder escaped = new StringBuilder();
+        foreach (char character in text)
+        {
+            if (character == '\\' || character == '{' || character == '}')
+                escaped.Append('\\').Append(character);
+            else if (character > 126)
+                escaped.Append("\\u" + ((short)character).ToString(CultureInfo.InvariantCulture) + "?");
+            else if (character >= 32)
+                escaped.Append(character);
+        }
+
+        return escaped.ToString();
+    }
+}
