@@ -26,6 +26,55 @@ internal static class Program
         string plain = Path.Combine(folder, "plain-export.rtf");
         File.WriteAllBytes(plain, new PdfTextConverter().RenderPdf(new RenderOptions(), false, Page(), "Example", 0));
         Console.WriteLine("Wrote " + plain);
+
+        string layout = Path.Combine(folder, "layout-export.rtf");
+        LayoutContext context = new LayoutContext();
+        File.WriteAllBytes(layout, new PdfTextConverter().LayoutText(TwoPages(context), new NorvoZo.TextFormatter(), new RenderOptions(), new PageOptions(), TwoPageText(context), context, "Layout example", 0));
+        Console.WriteLine("Wrote " + layout);
+    }
+
+    /// <summary>
+    /// one block and one section per page, each a whole letter page without margins (twips)
+    /// </summary>
+    private static DocumentSource TwoPages(LayoutContext context)
+    {
+        DocumentSource source = new DocumentSource { Blocks = new TextBlock[2], Sections = new TextBlock[2] };
+        for (int page = 0; page < 2; page++)
+        {
+            source.Blocks[page] = new TextBlock { Page = page + 1 };
+            source.Blocks[page].PageAreas.Add(new PageRect(0, 0, 12240, 15840));
+            source.Sections[page] = new TextBlock { Page = page + 1 };
+            source.Sections[page].PageAreas.Add(new PageRect(0, 0, 12240, 15840));
+            source.Sections[page].Margins.Add(new PageRect(0, 0, 12240, 15840));
+        }
+
+        // the second page has two text columns
+        context.Columns[2] = 2;
+        return source;
+    }
+
+    /// <summary>
+    /// page 1: a heading, a page number beside it, a table-of-contents entry and a table of two rows drawn as cell shapes;
+    /// page 2: the heading that the entry names, alone on its page
+    /// </summary>
+    private static CharList TwoPageText(LayoutContext context)
+    {
+        CharList chars = new CharList();
+        AddLine(chars, "Contents", 72f, 100f, 1);
+        AddLine(chars, "Page 1 of 2", 400f, 104f, 1);
+        AddLine(chars, "Introduction " + new string('.', 30) + " 2", 72f, 130f, 1);
+        foreach (float top in new[] { 160f, 180f })
+        {
+            context.Shapes.Add(new Shape { Page = 1, Left = 1440, Top = (int)(top * 20f), Right = 4000, Bottom = (int)((top + 20f) * 20f) });
+            context.Shapes.Add(new Shape { Page = 1, Left = 4000, Top = (int)(top * 20f), Right = 6600, Bottom = (int)((top + 20f) * 20f) });
+        }
+
+        AddLine(chars, "Item ", 76f, 174f, 1);
+        AddLine(chars, "Qty", 204f, 174f, 1);
+        AddLine(chars, "Paper ", 76f, 194f, 1);
+        AddLine(chars, "500", 204f, 194f, 1);
+        AddLine(chars, "Introduction", 72f, 100f, 2);
+        return chars;
     }
 
     /// <summary>

@@ -50,6 +50,9 @@ internal class CellList
 {
     internal class Cell
     {
+        internal const int MergeFirst = 1;
+        internal const int MergeContinued = 2;
+
         // 1-based position of the cell's first char in the row, later in the box.
         internal ushort Number;
         internal int Length;
@@ -58,6 +61,8 @@ internal class CellList
         // Left and right edges of the cell's shape in twips.
         internal int Left;
         internal int Right;
+        // 0, or the first or a continued part of a merged cell.
+        internal int Merge;
     }
 
     internal Cell[] Items = new Cell[0];
@@ -90,7 +95,7 @@ internal class RunTable
         internal Entry Clone()
         {
             Entry entry = new Entry { Line = Line, Completed = Completed };
-            entry.Cells.Items = Array.ConvertAll(Cells.Items, cell => new CellList.Cell { Number = cell.Number, Length = cell.Length, FontIndex = cell.FontIndex, Left = cell.Left, Right = cell.Right });
+            entry.Cells.Items = Array.ConvertAll(Cells.Items, cell => new CellList.Cell { Number = cell.Number, Length = cell.Length, FontIndex = cell.FontIndex, Left = cell.Left, Right = cell.Right, Merge = cell.Merge });
             return entry;
         }
     }

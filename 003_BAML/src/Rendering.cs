@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
+using System.Text.RegularExpressions;
 
 /// <summary>
 /// A font as the PDF names it.
@@ -94,6 +95,9 @@ internal class PdfRenderer
     private const string DefaultFontMarker = "CREATE_DEFAULT_FONT";
     private const string DefaultFont = "Times New Roman";
 
+    // The cell controls of CellList.Cell.Merge: none, first and continued part of a merged cell.
+    private static readonly string[] MergeControls = { "", "\\clmgf", "\\clmrg" };
+
     private readonly List<string> fontNames = new List<string>();
     private readonly List<int> colors = new List<int>();
 
@@ -129,19 +133,19 @@ internal class PdfRenderer
 
                 if (position == 0 || text[position - 1] == '\n')
                 {
-                    body.Append("\\pard\\plain ");
-                    currentFormat = null;
-                    if (paragraph < formatRefs.Count)
-                        WriteParagraphFormat(body, buffer.ParagraphFormats[box][formatRefs[paragraph]]);
-
-                    paragraph++;
-
                     RunTable.Entry row = FindRow(buffer.Runs[box], position + 1);
+                    int format = paragraph < formatRefs.Count ? formatRefs[paragraph] : -1;
+                    paragraph++;
+                    currentFormat = null;
                     if (row != null)
                     {
-                        position = WriteRow(body, row, text, charFormats, buffer.Fonts[box], options, sections[section], ref charFormat, ref currentFormat);
+                        position = WriteRow(body, row, text, charFormats, buffer.Fonts[box], options, ref charFormat, ref currentFormat);
                         continue;
                     }
+
+                    body.Append("\\pard\\plain ");
+                    if (format != -1)
+                        WriteParagraphFormat(body, buffer.ParagraphFormats[box][format]);
                 }
 
                 WriteChar(body, text, position, charFormats, options, ref charFormat, ref currentFormat);
@@ -206,10 +210,16 @@ internal class PdfRenderer
                     string frame = "\\pard\\pvpg\\phpg\\posx" + page.Left + "\\posy" + page.Top + "\\absw" + page.Width + "\\absh" + page.Height;
                     string content = Encoding.ASCII.GetString(page.Content);
                     // The frame takes the content's paragraphs: the body after the header, without
-                    // its section definition and closing brace.
-                    string paragraphs = content.Substring(content.IndexOf("\\pard", content.IndexOf('\n'), StringComparison.Ordinal));
-                    body.Append(paragraphs.Substring(0, paragraphs.Length - 1).Replace("\\pard", frame));
-                    body.Append("\\par");
+                    // its section definition and closing brace. Its table rows are positioned,
+                    // after an empty paragraph outside the frame.
+                    int header = content.IndexOf('\n') + 1;
+                    string paragraphs = Regex.Replace(content.Substring(header, content.Length - header - 1), @"^\\sectd.*?(?=\\pard|\\trowd)", "");
+                    paragraphs = Regex.Replace(paragraphs, @"(?<!\\row)\\pard(?!\\intbl)", frame);
+                    paragraphs = paragraphs.Replace("\\trowd", "\\trowd\\tphpg\\tpvpg\\tposx" + page.Left + "\\tposy" + page.Top);
+                    int table = paragraphs.IndexOf("\\trowd", StringComparison.Ordinal);
+                    body.Append(table == -1 ? paragraphs : paragraphs.Insert(table, "\\pard\\par"));
+                    if (!paragraphs.EndsWith("\\par", StringComparison.Ordinal))
+                        body.Append("\\par");
                 }
             }
         }
@@ -269,17 +279,24 @@ internal class PdfRenderer
     /// <summary>
     /// write a table row: each cell's chars in the cell's font; returns the last position written
     /// </summary>
-    private int WriteRow(StringBuilder body, RunTable.Entry row, string text, List<CharFormatList.CharFormat> charFormats, FontTable fonts, RenderOptions options, TextBlock section, ref int charFormat, ref string currentFormat)
+    private int WriteRow(StringBuilder body, RunTable.Entry row, string text, List<CharFormatList.CharFormat> charFormats, FontTable fonts, RenderOptions options, ref int charFormat, ref string currentFormat)
     {
         CellList.Cell[] cells = row.Cells.Items;
         int origin = cells[0].Left;
         body.Append("\\trowd");
         foreach (CellList.Cell cell in cells)
-            body.Append("\\cellx" + (cell.Right - origin));
+            body.Append(MergeControls[cell.Merge] + "\\cellx" + (cell.Right - origin));
 
         int end = 0;
         foreach (CellList.Cell cell in cells)
         {
+            if (cell.Merge == CellList.Cell.MergeContinued)
+            {
+                body.Append("\\pard\\intbl\\cell");
+                end = Math.Min(text.Length, cell.Number - 1 + cell.Length);
+                continue;
+            }
+
             FontTable.Font font = fonts.Fonts[(int)cell.FontIndex];
             body.Append("\\pard\\intbl\\plain\\f" + FontIndex(options.GetFont(font.Name, font.Ref)) + "\\fs" + (int)Math.Round(font.Size * 2) + " ");
             currentFormat = null;
@@ -293,7 +310,8 @@ internal class PdfRenderer
             body.Append("\\cell");
         }
 
-        body.Append("\\row");
+        // The paragraph after the row is outside the table.
+        body.Append("\\row\\pard");
         currentFormat = null;
         return end - 1;
     }

@@ -24,7 +24,7 @@ namespace BAML.Tests
         }
 
         /// <summary>
-        /// one block per page, each a whole page
+        /// one block and one section per page, each a whole page without margins
         /// </summary>
         internal static DocumentSource Source(int pageCount)
         {
@@ -35,7 +35,7 @@ namespace BAML.Tests
                 source.Blocks[page].PageAreas.Add(new PageRect(0, 0, 12240, 15840));
                 source.Sections[page] = new TextBlock { Page = page + 1 };
                 source.Sections[page].PageAreas.Add(new PageRect(0, 0, 12240, 15840));
-                source.Sections[page].Margins.Add(new PageRect(1440, 1440, 10800, 14400));
+                source.Sections[page].Margins.Add(new PageRect(0, 0, 12240, 15840));
             }
 
             return source;
