@@ -172,9 +172,10 @@ internal class LinePlacer
     internal void CreateBookmarks(LayoutContext context, List<int> targets, CharList chars, LineGroupList groups)
     {
         lineCount = groups.Count;
+        string[] texts = groups.Select(group => new string(group.Chars.Select(index => chars[index].Char).ToArray())).ToArray();
         for (int entry = 0; entry < groups.Count; entry++)
         {
-            string text = new string(groups[entry].Chars.Select(index => chars[index].Char).ToArray());
+            string text = texts[entry];
             string number = new string(text.Reverse().TakeWhile(char.IsDigit).Reverse().ToArray());
             if (text.Count(character => character == '.') <= 20 || number.Length == 0)
                 continue;
@@ -184,8 +185,7 @@ internal class LinePlacer
             for (int heading = 0; heading < groups.Count; heading++)
             {
                 LineGroup group = groups[heading];
-                if (heading != entry && chars[group.Chars[0]].Page == page
-                    && new string(group.Chars.Select(index => chars[index].Char).ToArray()).Trim() == title)
+                if (heading != entry && chars[group.Chars[0]].Page == page && texts[heading].Trim() == title)
                 {
                     targets.Add(heading);
                     context.Bookmarks.Add(new Bookmark { Section = page, X = (int)(group.Left * 20f), Y = (int)((group.Bottom - group.Height) * 20f) });

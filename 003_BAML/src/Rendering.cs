@@ -124,7 +124,7 @@ internal class PdfRenderer
             {
                 // A later section starts at its 1-based position in the box that it opened or follows.
                 while (columnWidths != null && section + 1 < sections.Length && section + 1 < columnWidths.Length
-                    && SectionBox(buffer, section + 1) == box && columnWidths[section + 1] == position + 1)
+                    && columnWidths[section + 1] == position + 1 && SectionBox(buffer, section + 1) == box)
                 {
                     section++;
                     body.Append("\\sect");
@@ -298,7 +298,7 @@ internal class PdfRenderer
             }
 
             FontTable.Font font = fonts.Fonts[(int)cell.FontIndex];
-            body.Append("\\pard\\intbl\\plain\\f" + FontIndex(options.GetFont(font.Name, font.Ref)) + "\\fs" + (int)Math.Round(font.Size * 2) + " ");
+            body.Append("\\pard\\intbl\\plain\\f" + FontIndex(options, font.Name, font.Ref) + "\\fs" + (int)Math.Round(font.Size * 2) + " ");
             currentFormat = null;
             end = Math.Min(text.Length, cell.Number - 1 + cell.Length);
             for (int position = cell.Number - 1; position < end; position++)
@@ -327,8 +327,7 @@ internal class PdfRenderer
         if (charFormat < charFormats.Count && charFormats[charFormat].Offset == position)
         {
             CharFormatList.CharFormat format = charFormats[charFormat];
-            string fontName = format.FontName == DefaultFontMarker ? DefaultFont : options.GetFont(format.FontName, format.FontRef).GetName();
-            StringBuilder control = new StringBuilder("\\plain\\f" + FontIndex(fontName) + "\\fs" + (int)Math.Round(format.Size * 2) + "\\cf" + ColorIndex(format.Color));
+            StringBuilder control = new StringBuilder("\\plain\\f" + FontIndex(options, format.FontName, format.FontRef) + "\\fs" + (int)Math.Round(format.Size * 2) + "\\cf" + ColorIndex(format.Color));
             // twips to half points
             if (format.VerticalShift > 0)
                 control.Append("\\up" + format.VerticalShift / 10);
@@ -354,13 +353,13 @@ internal class PdfRenderer
             body.Append(Escape(character.ToString()));
     }
 
-    private int FontIndex(PdfFont font)
+    /// <summary>
+    /// the font table index of a glyph's font: its base name from the options, or the default font
+    /// for the converter's own marker
+    /// </summary>
+    private int FontIndex(RenderOptions options, string fontName, int fontRef)
     {
-        return FontIndex(font.GetName());
-    }
-
-    private int FontIndex(string name)
-    {
+        string name = fontName == DefaultFontMarker ? DefaultFont : options.GetFont(fontName, fontRef).GetName();
         if (!fontNames.Contains(name))
             fontNames.Add(name);
 
