@@ -118,6 +118,8 @@ internal class FontTable
     {
         internal string Name;
         internal int Ref;
+        // 1-based
+        internal int Page;
         // points
         internal float Size;
     }
@@ -129,7 +131,7 @@ internal class FontTable
     /// </summary>
     internal int Add(Font font)
     {
-        int index = Array.FindIndex(Fonts, held => held.Name == font.Name && held.Ref == font.Ref && held.Size == font.Size);
+        int index = Array.FindIndex(Fonts, held => held.Name == font.Name && held.Ref == font.Ref && held.Page == font.Page && held.Size == font.Size);
         if (index != -1)
             return index;
 

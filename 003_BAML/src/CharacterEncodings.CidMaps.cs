@@ -50,20 +50,13 @@ internal partial class CharacterEncodings {
 			}
 		}
 		foreach (Match block in Regex.Matches(text, @"beginbfrange(.*?)endbfrange", RegexOptions.Singleline)) {
-			foreach (Match range in Regex.Matches(block.Groups[1].Value, @"<(\w+)>\s*<(\w+)>\s*(?:<(\w+)>|\[([^\]]*)\])")) {
+			foreach (Match range in Regex.Matches(block.Groups[1].Value, @"<(\w+)>\s*<(\w+)>\s*<(\w+)>")) {
 				int low = Hex(range.Groups[1].Value), high = Hex(range.Groups[2].Value);
-				if (range.Groups[3].Success) {
-					// A range maps to consecutive values from the first.
-					int first = Unicode(range.Groups[3].Value);
-					for (int cid = low; cid <= high; cid++) {
-						map[cid] = first + (cid - low);
-					}
-				}
-				else {
-					MatchCollection values = Regex.Matches(range.Groups[4].Value, @"<(\w+)>");
-					for (int cid = low; cid <= high && cid - low < values.Count; cid++) {
-						map[cid] = Unicode(values[cid - low].Groups[1].Value);
-					}
+				// A range maps to consecutive values from the first; a pair steps its last unit.
+				int first = Unicode(range.Groups[3].Value);
+				int step = range.Groups[3].Value.Length >= 8 ? 1 << 16 : 1;
+				for (int cid = low; cid <= high; cid++) {
+					map[cid] = first + (cid - low) * step;
 				}
 			}
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using UglyToad.PdfPig.Core;
 
 /// <summary>
 /// What the caller read from the PDF besides the chars: its text blocks and its pages as sections.
@@ -186,11 +187,12 @@ internal static class PdfStrings
             return value;
 
         byte[] bytes = DecodeBytes(value);
-        // A string with a byte order mark is UTF-16BE, any other is taken as Latin-1.
+        // A string with a byte order mark is UTF-16BE, any other is PDFDocEncoding.
         if (bytes.Length >= 2 && bytes[0] == 0xFE && bytes[1] == 0xFF)
             return Encoding.BigEndianUnicode.GetString(bytes, 2, bytes.Length - 2);
 
-        return Encoding.GetEncoding(28591).GetString(bytes);
+        string text;
+        return PdfDocEncoding.TryConvertBytesToString(bytes, out text) ? text : Encoding.GetEncoding(28591).GetString(bytes);
     }
 
     /// <summary>

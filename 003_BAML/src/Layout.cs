@@ -220,7 +220,7 @@ internal class LinePlacer
             entry.Cells.Items = row.Cells.Select(cell =>
             {
                 Glyph glyph = chars[lines[row.Line].Chars[cell.Start]];
-                FontTable.Font font = new FontTable.Font { Name = glyph.FontName, Ref = glyph.FontRef, Size = glyph.Size };
+                FontTable.Font font = new FontTable.Font { Name = glyph.FontName, Ref = glyph.FontRef, Page = glyph.Page, Size = glyph.Size };
                 return new CellList.Cell { Number = (ushort)(cell.Start + 1), Length = cell.Length, FontIndex = (uint)fonts.Add(font), Left = cell.Shape.Left, Right = cell.Shape.Right };
             }).ToArray();
             runs.Add(entry);

@@ -244,8 +244,8 @@ internal class PdfTextConverter
             {
                 string cf_combobox, cf_canEdit, cf_sort, cf_multiSelect, cf_doNotSpellCheck, cf_commitOnSelChange;
 
-                // PDF field flag bits: 131072 combo, 262144 edit, 524288 is not read here,
-                // 536870912 sort, 2097152 multi select, 4194304 no spell check, 67108864 commit on
+                // PDF field flag bits: 131072 combo, 262144 edit, 524288 sort,
+                // 2097152 multi select, 4194304 no spell check, 67108864 commit on
                 // change.
                 if ((selectedFlags & 67108864) != 0)
                     cf_commitOnSelChange = "1";
@@ -262,7 +262,7 @@ internal class PdfTextConverter
                 else
                     cf_multiSelect = "0";
 
-                if ((selectedFlags & 536870912) != 0)
+                if ((selectedFlags & 524288) != 0)
                     cf_sort = "1";
                 else
                     cf_sort = "0";

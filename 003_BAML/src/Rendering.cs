@@ -298,7 +298,7 @@ internal class PdfRenderer
             }
 
             FontTable.Font font = fonts.Fonts[(int)cell.FontIndex];
-            body.Append("\\pard\\intbl\\plain\\f" + FontIndex(options, font.Name, font.Ref) + "\\fs" + (int)Math.Round(font.Size * 2) + " ");
+            body.Append("\\pard\\intbl\\plain\\f" + FontIndex(options, font.Name, font.Ref, font.Page) + "\\fs" + (int)Math.Round(font.Size * 2) + " ");
             currentFormat = null;
             end = Math.Min(text.Length, cell.Number - 1 + cell.Length);
             for (int position = cell.Number - 1; position < end; position++)
@@ -327,7 +327,7 @@ internal class PdfRenderer
         if (charFormat < charFormats.Count && charFormats[charFormat].Offset == position)
         {
             CharFormatList.CharFormat format = charFormats[charFormat];
-            StringBuilder control = new StringBuilder("\\plain\\f" + FontIndex(options, format.FontName, format.FontRef) + "\\fs" + (int)Math.Round(format.Size * 2) + "\\cf" + ColorIndex(format.Color));
+            StringBuilder control = new StringBuilder("\\plain\\f" + FontIndex(options, format.FontName, format.FontRef, format.Page) + "\\fs" + (int)Math.Round(format.Size * 2) + "\\cf" + ColorIndex(format.Color));
             // twips to half points
             if (format.VerticalShift > 0)
                 control.Append("\\up" + format.VerticalShift / 10);
@@ -355,11 +355,12 @@ internal class PdfRenderer
 
     /// <summary>
     /// the font table index of a glyph's font: its base name from the options, or the default font
-    /// for the converter's own marker
+    /// for the converter's own marker; as in ScaleFontSizes, a font ref of zero looks the font up by
+    /// its page
     /// </summary>
-    private int FontIndex(RenderOptions options, string fontName, int fontRef)
+    private int FontIndex(RenderOptions options, string fontName, int fontRef, int page)
     {
-        string name = fontName == DefaultFontMarker ? DefaultFont : options.GetFont(fontName, fontRef).GetName();
+        string name = fontName == DefaultFontMarker ? DefaultFont : options.GetFont(fontName, fontRef != 0 ? fontRef : page).GetName();
         if (!fontNames.Contains(name))
             fontNames.Add(name);
 

@@ -19,14 +19,18 @@ namespace NorvoZo
             // The body follows the header line; destinations such as {\*\bkmkstart ...} hold no text.
             string body = Regex.Replace(rtf.Substring(rtf.IndexOf('\n') + 1), @"\{\\\*[^{}]*\}", "");
             float halfPoints = 24f;
+            // pixels
             float width = 0f;
             float height = 0f;
+            float twipsPerPixel;
             StringBuilder paragraph = new StringBuilder();
 
             using (Bitmap bitmap = new Bitmap(1, 1))
             using (Graphics graphics = Graphics.FromImage(bitmap))
             {
-                graphics.PageUnit = GraphicsUnit.Point;
+                // libgdiplus measures in pixels whatever the page unit, so measure in pixels on both.
+                graphics.PageUnit = GraphicsUnit.Pixel;
+                twipsPerPixel = 1440f / graphics.DpiX;
                 foreach (Match token in Regex.Matches(body + "\\par", @"\\u(-?\d+)\??|\\([a-z]+)(-?\d+)? ?|\\([\\{}])|([^\\{}])"))
                 {
                     if (token.Groups[1].Success)
@@ -51,8 +55,7 @@ namespace NorvoZo
                 }
             }
 
-            // points to twips
-            return new Rectangle(0, 0, (int)Math.Ceiling(width * 20f), (int)Math.Ceiling(height * 20f));
+            return new Rectangle(0, 0, (int)Math.Ceiling(width * twipsPerPixel), (int)Math.Ceiling(height * twipsPerPixel));
         }
     }
 }

@@ -31,6 +31,9 @@ namespace BAML.Tests
                 Assert.Equal(' ', CharacterEncodings.ResolveChars(new FontReader { Encoding = 4, Kind = kind }, 1)[0]);
 
             Assert.Equal('\u4E00', CharacterEncodings.ResolveChars(new FontReader { Encoding = 5, Kind = FontReader.FontKind.ᜃ }, 1200)[0]);
+            // a range that maps to a surrogate pair steps its last unit, so the first one stays
+            Assert.Equal('\uD84A', CharacterEncodings.ResolveChars(new FontReader { Encoding = 5, Kind = FontReader.FontKind.ᜃ }, 0x4508)[0]);
+            Assert.Equal('\uD846', CharacterEncodings.ResolveChars(new FontReader { Encoding = 5, Kind = FontReader.FontKind.ᜂ }, 0x3a33)[0]);
         }
 
         [Fact]

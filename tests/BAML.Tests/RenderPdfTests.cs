@@ -16,18 +16,20 @@ namespace BAML.Tests
             CharList chars = Pages.Lines("First paragraph", "Second one");
             RenderOptions options = new RenderOptions();
             options.AddFont("F1", 5, new PdfFont("Times-Roman"));
+            // with a font ref of zero the font is looked up by its page
+            options.AddFont("F1", 1, new PdfFont("Courier"));
             foreach (Glyph glyph in chars)
             {
                 glyph.FontName = "F1";
-                glyph.FontRef = 5;
+                glyph.FontRef = glyph.Y == 100f ? 5 : 0;
             }
 
             string rtf = Encoding.ASCII.GetString(new PdfTextConverter().RenderPdf(options, false, chars, "Report", 0));
 
             Assert.StartsWith("{\\rtf1", rtf);
-            Assert.Contains("{\\fonttbl{\\f0\\fnil Times-Roman;}}", rtf);
+            Assert.Contains("{\\fonttbl{\\f0\\fnil Times-Roman;}{\\f1\\fnil Courier;}}", rtf);
             Assert.Contains("{\\info{\\title Report}}", rtf);
-            Assert.Contains("\\pard\\plain \\li0\\ri0\\sb0\\sa0 \\plain\\f0\\fs20\\cf1 First paragraph\\par\\pard\\plain \\li0\\ri0\\sb0\\sa0 \\plain\\f0\\fs20\\cf1 Second one}", rtf);
+            Assert.Contains("\\pard\\plain \\li0\\ri0\\sb0\\sa0 \\plain\\f0\\fs20\\cf1 First paragraph\\par\\pard\\plain \\li0\\ri0\\sb0\\sa0 \\plain\\f1\\fs20\\cf1 Second one}", rtf);
         }
 
         [Fact]

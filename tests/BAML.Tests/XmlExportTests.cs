@@ -57,7 +57,7 @@ namespace BAML.Tests
         {
             FormField choice = new FormField { Name = "Country", AlternateName = "Land", Type = "/Ch", Value = "<FEFF00C70061>", Options = new List<string> { "A", "B" }, Rect = new PageRect(1, 2, 3, 4) };
             FormField name = new FormField { Name = "Mode", Type = "/Btn", Value = "/Off#20Line" };
-            FormField text = new FormField { Name = "Note", Type = "/Tx", Value = "(a\\(b\\) \\101\\\\)" };
+            FormField text = new FormField { Name = "Note", Type = "/Tx", Value = "(a\\(b\\) \\101\\\\\\204B\\222)" };
 
             string xml = new PdfTextConverter().BuildAcroFormsXml(new List<FormField> { choice, name, text });
 
@@ -65,19 +65,19 @@ namespace BAML.Tests
             Assert.Contains("<ChoiceFieldOptions>\n<ChoiceFieldElement>A</ChoiceFieldElement>\n<ChoiceFieldElement>B</ChoiceFieldElement>\n</ChoiceFieldOptions>", xml);
             Assert.Contains("<FieldRect left=\"1\" top=\"2\" right=\"3\" bottom=\"4\"></FieldRect>", xml);
             Assert.Contains("<FieldType>Btn</FieldType>\n<FieldValue>Off Line</FieldValue>", xml);
-            Assert.Contains("<FieldValue>a(b) A\\</FieldValue>", xml);
+            Assert.Contains("<FieldValue>a(b) A\\\u2014B\u2122</FieldValue>", xml);
         }
 
         [Fact]
         public void FormFlagBitsBecomeChoiceAndButtonFlags()
         {
-            FormField choice = new FormField { Type = "/Ch", Flags = 131072 | 2097152 | 67108864 };
+            FormField choice = new FormField { Type = "/Ch", Flags = 131072 | 524288 | 2097152 | 67108864 };
             FormField radio = new FormField { Type = "/Btn", Flags = 32768 };
             FormField push = new FormField { Type = "/Btn", Flags = 65536 };
 
             string xml = new PdfTextConverter().BuildAcroFormsXml(new List<FormField> { choice, radio, push });
 
-            Assert.Contains("<ChoiceFieldFlags IsComboBox=\"1\" CanEdit=\"0\" Sort=\"0\" MultiSelect=\"1\" DoNotSpellCheck=\"0\" CommitOnSelChange=\"1\">", xml);
+            Assert.Contains("<ChoiceFieldFlags IsComboBox=\"1\" CanEdit=\"0\" Sort=\"1\" MultiSelect=\"1\" DoNotSpellCheck=\"0\" CommitOnSelChange=\"1\">", xml);
             Assert.Contains("<ButtonFieldFlags IsRadio=\"1\" IsPushbutton=\"0\">", xml);
             Assert.Contains("<ButtonFieldFlags IsRadio=\"0\" IsPushbutton=\"1\">", xml);
         }
