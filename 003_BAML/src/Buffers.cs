@@ -86,6 +86,8 @@ internal class RunTable
     {
         // Index of the row's line.
         internal int Line;
+        // Top of the row's cells on the page in twips.
+        internal int Top;
         internal bool Completed;
         internal CellList Cells = new CellList();
 
@@ -94,7 +96,7 @@ internal class RunTable
         /// </summary>
         internal Entry Clone()
         {
-            Entry entry = new Entry { Line = Line, Completed = Completed };
+            Entry entry = new Entry { Line = Line, Top = Top, Completed = Completed };
             entry.Cells.Items = Array.ConvertAll(Cells.Items, cell => new CellList.Cell { Number = cell.Number, Length = cell.Length, FontIndex = cell.FontIndex, Left = cell.Left, Right = cell.Right, Merge = cell.Merge });
             return entry;
         }

@@ -163,6 +163,8 @@ internal class LinePlacer
 {
     // The number of lines (or line groups) that targets may point at.
     private int lineCount;
+    // The index of the first char of each line group.
+    private int[] groupStarts;
 
     /// <summary>
     /// find the table-of-contents entries, lines of dot leaders that end in a page number, and the
@@ -172,6 +174,7 @@ internal class LinePlacer
     internal void CreateBookmarks(LayoutContext context, List<int> targets, CharList chars, LineGroupList groups)
     {
         lineCount = groups.Count;
+        groupStarts = groups.Select(group => group.Chars[0]).ToArray();
         string[] texts = groups.Select(group => new string(group.Chars.Select(index => chars[index].Char).ToArray())).ToArray();
         for (int entry = 0; entry < groups.Count; entry++)
         {
@@ -206,17 +209,26 @@ internal class LinePlacer
     }
 
     /// <summary>
-    /// add a run entry for each table row that is not a target line, one cell per cell
+    /// add a run entry for each table row that holds no heading of a target, one cell per cell;
+    /// the targets, which name line groups up to here, then name the lines that hold the groups'
+    /// first chars
     /// </summary>
     internal void PlaceTables(LayoutContext context, LayoutPass pass, List<int> targets, RunTable runs, LineList lines, FontTable fonts)
     {
         CharList chars = pass.Chars;
+        List<int> headings = targets.Select(target => groupStarts[target]).ToList();
+        for (int index = 0; index < targets.Count; index++)
+            targets[index] = lines.FindIndex(line => line.Chars.Contains(headings[index]));
+
+        lineCount = lines.Count;
         foreach (LayoutPass.Row row in pass.Rows)
         {
-            if (targets.Contains(row.Line))
+            LayoutPass.RowCell first = row.Cells[0];
+            LayoutPass.RowCell last = row.Cells[row.Cells.Count - 1];
+            if (lines[row.Line].Chars.Skip(first.Start).Take(last.Start + last.Length - first.Start).Any(headings.Contains))
                 continue;
 
-            RunTable.Entry entry = new RunTable.Entry { Line = row.Line };
+            RunTable.Entry entry = new RunTable.Entry { Line = row.Line, Top = row.Cells.Min(cell => cell.Shape.Top) };
             entry.Cells.Items = row.Cells.Select(cell =>
             {
                 Glyph glyph = chars[lines[row.Line].Chars[cell.Start]];
@@ -262,18 +274,38 @@ internal class LinePlacer
     }
 
     /// <summary>
-    /// remove the table lines whose chars are all hidden, with their entries; later entries and
-    /// targets move up
+    /// remove the table rows whose chars are all hidden, with their entries: a row's chars run
+    /// from the line end before it to its own line end, and a line that loses all its chars goes;
+    /// later cells, entries and targets move up
     /// </summary>
     internal void RemoveHiddenLines(LayoutContext context, LayoutPass pass, List<int> targets, RunTable runs, LineList lines)
     {
-        foreach (int line in runs.Entries.Select(entry => entry.Line).Distinct().OrderByDescending(line => line).ToList())
+        CharList chars = pass.Chars;
+        foreach (RunTable.Entry hidden in runs.Entries.OrderByDescending(entry => entry.Line).ThenByDescending(entry => entry.Cells.Items[0].Number).ToList())
         {
-            if (!lines[line].Chars.All(index => (pass.Chars[index].Attributes & Glyph.HiddenAttribute) != 0))
+            int line = hidden.Line;
+            List<int> lineChars = lines[line].Chars.ToList();
+            int start = hidden.Cells.Items[0].Number - 1;
+            while (start > 0 && !chars[lineChars[start - 1]].EndOfLine)
+                start--;
+
+            int end = start;
+            while (end < lineChars.Count - 1 && !chars[lineChars[end]].EndOfLine)
+                end++;
+
+            if (!lineChars.Skip(start).Take(end - start + 1).All(index => (chars[index].Attributes & Glyph.HiddenAttribute) != 0))
+                continue;
+
+            lineChars.RemoveRange(start, end - start + 1);
+            lines[line].Chars = lineChars.ToArray();
+            runs.Entries = runs.Entries.Where(entry => entry != hidden).ToArray();
+            foreach (RunTable.Entry entry in runs.Entries.Where(entry => entry.Line == line && entry.Cells.Items[0].Number > start))
+                entry.Cells.Shift(start - end - 1);
+
+            if (lineChars.Count > 0)
                 continue;
 
             lines.RemoveAt(line);
-            runs.Entries = runs.Entries.Where(entry => entry.Line != line).ToArray();
             foreach (RunTable.Entry entry in runs.Entries.Where(entry => entry.Line > line))
                 entry.Line--;
 

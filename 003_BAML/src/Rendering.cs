@@ -100,6 +100,9 @@ internal class PdfRenderer
 
     private readonly List<string> fontNames = new List<string>();
     private readonly List<int> colors = new List<int>();
+    // For each document rendered, the top of each row's table in twips, in row order: WriteSection
+    // positions the rows there when it places the document as a frame.
+    private readonly Dictionary<byte[], List<int>> tableTops = new Dictionary<byte[], List<int>>();
 
     /// <summary>
     /// render the boxes of the buffer, one section per TextBlock, with frames, bookmarks and
@@ -110,6 +113,9 @@ internal class PdfRenderer
         StringBuilder body = new StringBuilder();
         int section = 0;
         WriteSection(body, sections, 0, pages, bookmarks);
+        // A section break starts a new page, so the section's first paragraph needs no page break.
+        bool sectionStart = false;
+        List<int> tops = new List<int>();
 
         for (int box = 0; box < buffer.Texts.Length; box++)
         {
@@ -119,6 +125,8 @@ internal class PdfRenderer
             int paragraph = 0;
             int charFormat = 0;
             string currentFormat = null;
+            // the last position of the last row written
+            int rowEnd = -2;
 
             for (int position = 0; position < text.Length; position++)
             {
@@ -129,6 +137,7 @@ internal class PdfRenderer
                     section++;
                     body.Append("\\sect");
                     WriteSection(body, sections, section, pages, bookmarks);
+                    sectionStart = true;
                 }
 
                 if (position == 0 || text[position - 1] == '\n')
@@ -139,13 +148,17 @@ internal class PdfRenderer
                     currentFormat = null;
                     if (row != null)
                     {
-                        position = WriteRow(body, row, text, charFormats, buffer.Fonts[box], options, ref charFormat, ref currentFormat);
+                        // A row that follows a row is part of its table.
+                        tops.Add(position == rowEnd + 1 ? tops[tops.Count - 1] : row.Top);
+                        position = rowEnd = WriteRow(body, row, text, charFormats, buffer.Fonts[box], options, ref charFormat, ref currentFormat);
                         continue;
                     }
 
                     body.Append("\\pard\\plain ");
                     if (format != -1)
-                        WriteParagraphFormat(body, buffer.ParagraphFormats[box][format]);
+                        WriteParagraphFormat(body, buffer.ParagraphFormats[box][format], !sectionStart);
+
+                    sectionStart = false;
                 }
 
                 WriteChar(body, text, position, charFormats, options, ref charFormat, ref currentFormat);
@@ -165,7 +178,9 @@ internal class PdfRenderer
         document.Append(body);
         document.Append("}");
 
-        return Encoding.ASCII.GetBytes(document.ToString());
+        byte[] result = Encoding.ASCII.GetBytes(document.ToString());
+        tableTops[result] = tops;
+        return result;
     }
 
     /// <summary>
@@ -184,8 +199,9 @@ internal class PdfRenderer
     }
 
     /// <summary>
-    /// section definition: page size from PageAreas, margins with the offsets, columns; then the
-    /// frames and bookmarks on the section's page
+    /// section definition: page size from PageAreas, the left and top margins at the offsets (the
+    /// text origin, measured from the page's edge like the glyphs), the right and bottom margins
+    /// from Margins, columns; then the frames and bookmarks on the section's page
     /// </summary>
     private void WriteSection(StringBuilder body, TextBlock[] sections, int section, OutputPage[] pages, List<Bookmark> bookmarks)
     {
@@ -194,8 +210,8 @@ internal class PdfRenderer
         PageRect margins = block.Margins.Count > 0 ? block.Margins[0] : area;
 
         body.Append("\\sectd\\pgwsxn" + (area.Right - area.Left) + "\\pghsxn" + (area.Bottom - area.Top)
-            + "\\marglsxn" + (margins.Left - area.Left + block.OffsetX) + "\\margrsxn" + (area.Right - margins.Right)
-            + "\\margtsxn" + (margins.Top - area.Top + block.OffsetY) + "\\margbsxn" + (area.Bottom - margins.Bottom));
+            + "\\marglsxn" + block.OffsetX + "\\margrsxn" + (area.Right - margins.Right)
+            + "\\margtsxn" + block.OffsetY + "\\margbsxn" + (area.Bottom - margins.Bottom));
         if (block.Columns > 1)
             body.Append("\\cols" + block.Columns);
 
@@ -211,11 +227,12 @@ internal class PdfRenderer
                     string content = Encoding.ASCII.GetString(page.Content);
                     // The frame takes the content's paragraphs: the body after the header, without
                     // its section definition and closing brace. Its table rows are positioned,
-                    // after an empty paragraph outside the frame.
+                    // after an empty paragraph outside the frame, at their table's top.
                     int header = content.IndexOf('\n') + 1;
                     string paragraphs = Regex.Replace(content.Substring(header, content.Length - header - 1), @"^\\sectd.*?(?=\\pard|\\trowd)", "");
                     paragraphs = Regex.Replace(paragraphs, @"(?<!\\row)\\pard(?!\\intbl)", frame);
-                    paragraphs = paragraphs.Replace("\\trowd", "\\trowd\\tphpg\\tpvpg\\tposx" + page.Left + "\\tposy" + page.Top);
+                    int row = 0;
+                    paragraphs = Regex.Replace(paragraphs, @"\\trowd", match => match.Value + "\\tphpg\\tpvpg\\tposx" + page.Left + "\\tposy" + tableTops[page.Content][row++]);
                     int table = paragraphs.IndexOf("\\trowd", StringComparison.Ordinal);
                     body.Append(table == -1 ? paragraphs : paragraphs.Insert(table, "\\pard\\par"));
                     if (!paragraphs.EndsWith("\\par", StringComparison.Ordinal))
@@ -239,7 +256,7 @@ internal class PdfRenderer
         }
     }
 
-    private static void WriteParagraphFormat(StringBuilder body, FormatTable.Format format)
+    private static void WriteParagraphFormat(StringBuilder body, FormatTable.Format format, bool pageBreak)
     {
         body.Append("\\li" + format.Indent + "\\ri" + format.RightIndent + "\\sb" + format.SpaceBefore + "\\sa" + format.SpaceAfter);
         if (format.Tabs != null)
@@ -256,7 +273,7 @@ internal class PdfRenderer
         if ((format.Flags & 0xC000) == 0xC000)
             body.Append("\\qj");
 
-        if ((format.Flags & 0x10) != 0)
+        if ((format.Flags & 0x10) != 0 && pageBreak)
             body.Append("\\pagebb");
 
         body.Append(' ');

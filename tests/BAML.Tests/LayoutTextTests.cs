@@ -5,9 +5,9 @@ namespace BAML.Tests
 {
     public class LayoutTextTests
     {
-        private static string Layout(CharList chars, int pageCount, LayoutContext context)
+        private static string Layout(CharList chars, int pageCount, LayoutContext context, int margin = 0)
         {
-            return Encoding.ASCII.GetString(new PdfTextConverter().LayoutText(Pages.Source(pageCount), new NorvoZo.TextFormatter(), new RenderOptions(), new PageOptions(), chars, context, "Layout", 0));
+            return Encoding.ASCII.GetString(new PdfTextConverter().LayoutText(Pages.Source(pageCount, margin), new NorvoZo.TextFormatter(), new RenderOptions(), new PageOptions(), chars, context, "Layout", 0));
         }
 
         /// <summary>
@@ -56,17 +56,52 @@ namespace BAML.Tests
         }
 
         [Fact]
-        public void TableOfContentsEntryBookmarksItsHeading()
+        public void TableOfContentsEntryBookmarksItsHeadingWhereItStandsWhateverTheMargins()
         {
             CharList chars = new CharList();
             Pages.AddLine(chars, "Scope " + new string('.', 25) + " 2", 72f, 100f);
             Pages.AddLine(chars, "Scope", 80f, 300f, 2);
 
-            string rtf = Layout(chars, 2, new LayoutContext());
+            string rtf = Layout(chars, 2, new LayoutContext(), 1440);
 
-            int section = rtf.IndexOf("\\sect\\sectd", System.StringComparison.Ordinal);
+            // the text origin is the heading's place on the page, and the bookmark is placed from it
+            int section = rtf.IndexOf("\\sect\\sectd\\pgwsxn12240\\pghsxn15840\\marglsxn1600\\margrsxn1440\\margtsxn0\\margbsxn1440", System.StringComparison.Ordinal);
             int bookmark = rtf.IndexOf("\\posx0\\posy5800\\absw20{\\*\\bkmkstart bookmark1}{\\*\\bkmkend bookmark1}", System.StringComparison.Ordinal);
             Assert.True(section != -1 && bookmark > section, rtf);
+        }
+
+        [Fact]
+        public void RowsBelowABookmarkedHeadingStayTableRows()
+        {
+            CharList chars = new CharList();
+            LayoutContext context = new LayoutContext();
+            Pages.AddLine(chars, "Summary " + new string('.', 30) + " 2", 72f, 100f);
+            Pages.AddLine(chars, "Summary", 72f, 100f, 2);
+            AddRow(chars, context, 2, 150f, new[] { 72f, 200f, 330f }, new[] { "Key", "Value" });
+            AddRow(chars, context, 2, 170f, new[] { 72f, 200f, 330f }, new[] { "Alpha", "1" });
+
+            string rtf = Layout(chars, 2, context);
+
+            Assert.Matches(@"\\par\\trowd[^}]*Key\\cell[^}]*Value\\cell\\row\\pard\\trowd[^}]*Alpha\\cell[^}]*1\\cell\\row", rtf);
+            Assert.Contains("Summary\\par", rtf);
+        }
+
+        [Fact]
+        public void TableInAFrameStandsAtItsOwnTopAndAddsNoPage()
+        {
+            CharList chars = new CharList();
+            LayoutContext context = new LayoutContext();
+            Pages.AddLine(chars, "First page", 72f, 100f);
+            Pages.AddLine(chars, "Second page", 72f, 100f, 2);
+            AddRow(chars, context, 2, 150f, new[] { 72f, 200f, 330f }, new[] { "Item", "Qty" });
+            AddRow(chars, context, 2, 170f, new[] { 72f, 200f, 330f }, new[] { "Paper", "500" });
+            Pages.AddLine(chars, "Note", 300f, 104f, 2);
+
+            string rtf = Layout(chars, 2, context);
+
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(rtf, @"\\trowd\\tphpg\\tpvpg\\tposx\d+\\tposy3000\\cellx").Count);
+            // the section break starts the page; a page break of its own would leave a blank page
+            Assert.DoesNotContain("\\pagebb", rtf.Substring(rtf.IndexOf("\\sect\\sectd", System.StringComparison.Ordinal)));
         }
 
         [Fact]
@@ -97,7 +132,7 @@ namespace BAML.Tests
         }
 
         [Fact]
-        public void TableLineOfHiddenTextIsRemoved()
+        public void TableRowsOfHiddenTextAreRemoved()
         {
             CharList chars = new CharList();
             LayoutContext context = new LayoutContext();
@@ -106,11 +141,21 @@ namespace BAML.Tests
             for (int index = 5; index < chars.Count; index++)
                 chars[index].Attributes = Glyph.HiddenAttribute;
 
-            string rtf = Layout(chars, 2, context);
+            // a hidden row between two shown rows of one line
+            AddRow(chars, context, 3, 100f, new[] { 72f, 200f, 330f }, new[] { "Paper", "500" });
+            int hidden = chars.Count;
+            AddRow(chars, context, 3, 120f, new[] { 72f, 200f, 330f }, new[] { "Draft", "0" });
+            for (int index = hidden; index < chars.Count; index++)
+                chars[index].Attributes = Glyph.HiddenAttribute;
+
+            AddRow(chars, context, 3, 140f, new[] { 72f, 200f, 330f }, new[] { "Ink", "2" });
+
+            string rtf = Layout(chars, 3, context);
 
             Assert.Contains("Shown", rtf);
             Assert.DoesNotContain("Secret", rtf);
-            Assert.DoesNotContain("\\trowd", rtf);
+            Assert.DoesNotContain("Draft", rtf);
+            Assert.Matches(@"\\trowd[^}]*Paper\\cell[^}]*500\\cell\\row\\pard\\trowd[^}]*Ink\\cell[^}]*2\\cell\\row", rtf);
         }
 
         [Fact]

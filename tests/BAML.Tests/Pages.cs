@@ -24,9 +24,9 @@ namespace BAML.Tests
         }
 
         /// <summary>
-        /// one block and one section per page, each a whole page without margins
+        /// one block and one section per page, each a whole page with the margin on every side (twips)
         /// </summary>
-        internal static DocumentSource Source(int pageCount)
+        internal static DocumentSource Source(int pageCount, int margin = 0)
         {
             DocumentSource source = new DocumentSource { Blocks = new TextBlock[pageCount], Sections = new TextBlock[pageCount] };
             for (int page = 0; page < pageCount; page++)
@@ -35,7 +35,7 @@ namespace BAML.Tests
                 source.Blocks[page].PageAreas.Add(new PageRect(0, 0, 12240, 15840));
                 source.Sections[page] = new TextBlock { Page = page + 1 };
                 source.Sections[page].PageAreas.Add(new PageRect(0, 0, 12240, 15840));
-                source.Sections[page].Margins.Add(new PageRect(0, 0, 12240, 15840));
+                source.Sections[page].Margins.Add(new PageRect(margin, margin, 12240 - margin, 15840 - margin));
             }
 
             return source;
