@@ -179,7 +179,10 @@ internal class PdfRenderer
         document.Append("}");
 
         byte[] result = Encoding.ASCII.GetBytes(document.ToString());
-        tableTops[result] = tops;
+        // Only a document with rows is looked up again, so no other is kept.
+        if (tops.Count > 0)
+            tableTops[result] = tops;
+
         return result;
     }
 
