@@ -1742,13 +1742,12 @@ internal class PdfTextConverter
                     {
                         // A word starts at a non-space char that follows a space. All other chars,
                         // spaces included, add their width to the current word.
-                        if (chars[indexes[position - 1]].Char == ' ' && chars[indexes[position]].Char != ' ')
+                        if (chars[indexes[position - 1]].Char == ' ' && chars[indexes[position]].Char != ' ' && count < current.Length)
                         {
                             current[count].Start = chars[indexes[position]].X;
                             current[count].Length = chars[indexes[position]].Width;
 
-                            if (count < current.Length - 1)
-                                count++;
+                            count++;
                         }
                         else
                         {
@@ -2042,7 +2041,7 @@ internal class PdfTextConverter
                 // width of the line rendered with the system fonts
                 float measuredWidth = 0f;
                 position = 0;
-                while (true)
+                while (position <= last)
                 {
                     // Tabs are skipped when measuring because their rendered width does not follow
                     // the PDF spacing.
@@ -2115,6 +2114,7 @@ internal class PdfTextConverter
             }
             while (lineIndex < lines.Count);
 
+        graphics.Dispose();
         if (bitmap != null)
             bitmap.Dispose();
     }
@@ -2265,7 +2265,7 @@ internal class PdfTextConverter
                     int previous = current - 1;
                     do
                     {
-                        if (HasNoVerticalOverlap(previous, groupStart, end))
+                        if (HasNoVerticalOverlap(previous, groupStart, end + 1))
                         {
                             double top = lines[current].Top;
                             if (top < lines[previous].Top)

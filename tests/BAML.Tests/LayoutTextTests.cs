@@ -39,6 +39,15 @@ namespace BAML.Tests
         }
 
         [Fact]
+        public void LineEndingInATabOfAnotherFontIsLaidOut()
+        {
+            CharList chars = Pages.Lines("Total");
+            chars.Add(new Glyph { Char = '\t', X = 102f, Y = 100f, Size = 10f, Width = 6f, Page = 1, FontName = "Courier" });
+
+            Assert.Contains("Total", Layout(chars, 1, new LayoutContext()));
+        }
+
+        [Fact]
         public void PageWithSeveralLinesGetsMeasuredFrames()
         {
             CharList chars = new CharList();
