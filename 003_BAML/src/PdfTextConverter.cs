@@ -2045,7 +2045,7 @@ internal class PdfTextConverter
                 {
                     // Tabs are skipped when measuring because their rendered width does not follow
                     // the PDF spacing.
-                    if (position <= last && chars[indexes[position]].Char == '\t')
+                    if (chars[indexes[position]].Char == '\t')
                     {
                         position++;
                         continue;
@@ -2086,9 +2086,6 @@ internal class PdfTextConverter
 
                     measuredWidth = (float)((double)measured.Width + (double)measuredWidth);
                     run.Remove(0, run.Length);
-
-                    if (position > last)
-                        break;
                 }
 
                 if (measuredWidth != 0f)
