@@ -10,9 +10,9 @@ internal static unsafe class Program
 	private static void Main()
 	{
 		Console.WriteLine("Version: 0x{0:X4}", ImageControl.GetVersion());
-		ᜬ parent;
+		WindowHandle parent;
 		NativeBlock16C rect;
-		ᜬ* control = ImageControl.CreateControl(&parent, 7, &rect, null);
+		WindowHandle* control = ImageControl.CreateControl(&parent, 7, &rect, null);
 		Console.WriteLine("CreateControl: {0}, error code {1}", control != null ? "a handle" : "null", ImageControl.GetErrorCode());
 		control = ImageControl.CreateControl(null, 8, &rect, null);
 		Console.WriteLine("CreateControl without parent: {0}, error code {1}", control != null ? "a handle" : "null", ImageControl.GetErrorCode());

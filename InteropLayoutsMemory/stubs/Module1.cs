@@ -14,15 +14,15 @@ using Interop.Runtime.Hosting;
 
 internal static unsafe class Module1
 {
-	/// <summary>The error codes that abx reports.</summary>
+	/// <summary>The error codes that GetErrorCode reports.</summary>
 	internal const int ErrorNone = 0;
 	internal const int ErrorNullParent = 1;
 	internal const int ErrorNullRect = 2;
 
-	/// <summary>The version that abn reports: major in the high byte, minor in the low byte.</summary>
+	/// <summary>The version that GetVersion reports: major in the high byte, minor in the low byte.</summary>
 	internal const int Version = 0x0100;
 
-	/// <summary>A control that ᜀ created: its handle, id and rectangle.</summary>
+	/// <summary>A control that CreateControl created: its handle, id and rectangle.</summary>
 	internal class Control
 	{
 		internal IntPtr Handle;
@@ -45,7 +45,7 @@ internal static unsafe class Module1
 	/// <summary>Frees the filter lists and the control handles.</summary>
 	private static void OnShutdown(object sender, EventArgs e)
 	{
-		acp();
+		FreeAllLibraries();
 		foreach (Control control in Controls)
 		{
 			Marshal.FreeHGlobal(control.Handle);
@@ -53,13 +53,13 @@ internal static unsafe class Module1
 		Controls.Clear();
 	}
 
-	internal static void ᜀ(MemoryBlock* destination, MemoryBlock* source)
+	internal static void Copy(MemoryBlock* destination, MemoryBlock* source)
 	{
 		Buffer.MemoryCopy(source, destination, sizeof(MemoryBlock), sizeof(MemoryBlock));
 	}
 
 	/// <summary>Zeroes the whole declared block.</summary>
-	internal static void ᜀ(MemoryBlock* block)
+	internal static void Initialize(MemoryBlock* block)
 	{
 		for (int i = 0; i < sizeof(MemoryBlock); i++)
 		{
@@ -67,21 +67,21 @@ internal static unsafe class Module1
 		}
 	}
 
-	internal static void ᜀ(HeaderBlock.HeaderEntry* destination, HeaderBlock.HeaderEntry* source)
+	internal static void Copy(HeaderBlock.HeaderEntry* destination, HeaderBlock.HeaderEntry* source)
 	{
 		Buffer.MemoryCopy(source, destination, sizeof(HeaderBlock.HeaderEntry), sizeof(HeaderBlock.HeaderEntry));
 	}
 
-	internal static void ᜀ(RecordBlock.RecordKey* destination, RecordBlock.RecordKey* source)
+	internal static void Copy(RecordBlock.RecordKey* destination, RecordBlock.RecordKey* source)
 	{
 		Buffer.MemoryCopy(source, destination, sizeof(RecordBlock.RecordKey), sizeof(RecordBlock.RecordKey));
 	}
 
 	/// <summary>
 	/// Creates a control under the parent window and returns its handle. A null parent or rect
-	/// fails: null comes back and abx tells why.
+	/// fails: null comes back and GetErrorCode tells why.
 	/// </summary>
-	internal static ᜬ* ᜀ(ᜬ* parent, uint id, NativeBlock16C* rect, es* exParams)
+	internal static WindowHandle* CreateControl(WindowHandle* parent, uint id, NativeBlock16C* rect, ExtraParameters* exParams)
 	{
 		if (parent == null)
 		{
@@ -93,14 +93,14 @@ internal static unsafe class Module1
 			errorCode = ErrorNullRect;
 			return null;
 		}
-		var control = new Control { Handle = Marshal.AllocHGlobal(sizeof(ᜬ)), Id = id, Rect = *rect };
+		var control = new Control { Handle = Marshal.AllocHGlobal(sizeof(WindowHandle)), Id = id, Rect = *rect };
 		Controls.Add(control);
 		errorCode = ErrorNone;
-		return (ᜬ*)control.Handle;
+		return (WindowHandle*)control.Handle;
 	}
 
 	/// <summary>Frees the filter lists; returns how many were freed.</summary>
-	internal static int acp()
+	internal static int FreeAllLibraries()
 	{
 		int freed = 0;
 		foreach (IntPtr list in new[] { importFilters, exportFilters })
@@ -115,18 +115,18 @@ internal static unsafe class Module1
 		return freed;
 	}
 
-	internal static int abx()
+	internal static int GetErrorCode()
 	{
 		return errorCode;
 	}
 
-	internal static int abn()
+	internal static int GetVersion()
 	{
 		return Version;
 	}
 
 	/// <summary>The import filters: the formats that System.Drawing reads, as one ANSI string separated by ';'.</summary>
-	internal static void* abm()
+	internal static void* GetImportFilters()
 	{
 		if (importFilters == IntPtr.Zero)
 		{
@@ -136,7 +136,7 @@ internal static unsafe class Module1
 	}
 
 	/// <summary>The export filters: the formats that System.Drawing writes, in the same form.</summary>
-	internal static void* aco()
+	internal static void* GetExportFilters()
 	{
 		if (exportFilters == IntPtr.Zero)
 		{
@@ -151,7 +151,7 @@ internal static unsafe class Module1
 	}
 
 	/// <summary>Writes up to size of the formats held for the kind and returns how many were written.</summary>
-	internal static ushort ᜀ(ushort kind, ushort* formats, ushort size)
+	internal static ushort GetAvailableClipboardFormats(ushort kind, ushort* formats, ushort size)
 	{
 		ushort[] held;
 		if (!clipboard.TryGetValue(kind, out held))
@@ -167,12 +167,12 @@ internal static unsafe class Module1
 	}
 
 	/// <summary>Returns 1 when the clipboard holds formats of the kind, else 0.</summary>
-	internal static int ᜀ(ushort kind)
+	internal static int CanPaste(ushort kind)
 	{
 		return clipboard.ContainsKey(kind) ? 1 : 0;
 	}
 
-	internal static void ahp()
+	internal static void ClearInternalClipboard()
 	{
 		clipboard.Clear();
 	}

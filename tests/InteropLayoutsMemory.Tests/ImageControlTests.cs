@@ -16,10 +16,10 @@ namespace InteropLayoutsMemory.Tests
 		[Fact]
 		public void CreateControlKeepsIdAndRect()
 		{
-			ᜬ parent;
+			WindowHandle parent;
 			int* rect = stackalloc int[4];
 			rect[0] = 1; rect[1] = 2; rect[2] = 30; rect[3] = 40;
-			ᜬ* control = ImageControl.CreateControl(&parent, 42, (NativeBlock16C*)rect, null);
+			WindowHandle* control = ImageControl.CreateControl(&parent, 42, (NativeBlock16C*)rect, null);
 			Assert.True(control != null);
 			Assert.Equal(Module1.ErrorNone, ImageControl.GetErrorCode());
 			Module1.Control created = Module1.Controls.Single(c => c.Handle == (IntPtr)control);
@@ -31,7 +31,7 @@ namespace InteropLayoutsMemory.Tests
 		[Fact]
 		public void CreateControlWithoutParentOrRectFails()
 		{
-			ᜬ parent;
+			WindowHandle parent;
 			NativeBlock16C rect;
 			Assert.True(ImageControl.CreateControl(null, 1, &rect, null) == null);
 			Assert.Equal(Module1.ErrorNullParent, ImageControl.GetErrorCode());

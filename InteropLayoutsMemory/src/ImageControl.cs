@@ -27,12 +27,12 @@ namespace Interop.Layouts.Memory
 		[SpecialName]
 		public unsafe static void CopyFrom(MemoryBlock* destination, MemoryBlock* source)
 		{
-			Module1.ᜀ(destination, source);
+			Module1.Copy(destination, source);
 		}
 		[SpecialName]
 		public unsafe static void Initialize(MemoryBlock* block)
 		{
-			Module1.ᜀ(block);
+			Module1.Initialize(block);
 		}
 	}
 }
@@ -52,7 +52,7 @@ namespace Interop.Layouts.Header
 			[SpecialName]
 			public unsafe static void CopyFrom(HeaderEntry* destination, HeaderEntry* source)
 			{
-				Module1.ᜀ(destination, source);
+				Module1.Copy(destination, source);
 			}
 		}
 	}
@@ -78,7 +78,7 @@ namespace Interop.Layouts.Records
 			[SpecialName]
 			public unsafe static void CopyFrom(RecordKey* destination, RecordKey* source)
 			{
-				Module1.ᜀ(destination, source);
+				Module1.Copy(destination, source);
 			}
 		}
 		[StructLayout(LayoutKind.Sequential, Size = 4)]
@@ -98,35 +98,29 @@ namespace NorvoZo
 		/// The result is returned unchecked. Callers should consult GetErrorCode rather than expect
 		/// an exception, because none of these wrappers throw on their own.
 		/// </summary>
-		public static unsafe ᜬ* CreateControl(ᜬ* hwndParent, uint uiId, NativeBlock16C* lprWnd, es* lpExParams)
+		public static unsafe WindowHandle* CreateControl(WindowHandle* hwndParent, uint uiId, NativeBlock16C* lprWnd, ExtraParameters* lpExParams)
 		{
-			ᜬ* result = Module1.ᜀ(hwndParent, uiId, lprWnd, lpExParams);
-			return result;
+			return Module1.CreateControl(hwndParent, uiId, lprWnd, lpExParams);
 		}
 		public static int FreeAllLibraries()
 		{
-			int result = Module1.acp();
-			return result;
+			return Module1.FreeAllLibraries();
 		}
 		public static int GetErrorCode()
 		{
-			int result = Module1.abx();
-			return result;
+			return Module1.GetErrorCode();
 		}
 		public static int GetVersion()
 		{
-			int result = Module1.abn();
-			return result;
+			return Module1.GetVersion();
 		}
 		public static unsafe void* GetImportFilters()
 		{
-			void* result = Module1.abm();
-			return result;
+			return Module1.GetImportFilters();
 		}
 		public static unsafe void* GetExportFilters()
 		{
-			void* result = Module1.aco();
-			return result;
+			return Module1.GetExportFilters();
 		}
 		/// <summary>
 		/// arFormats goes straight to native code with no check against wArraySize. The buffer must
@@ -134,17 +128,15 @@ namespace NorvoZo
 		/// </summary>
 		public static unsafe ushort GetAvailableClipboardFormats(ushort wKindOfClipboard, ushort* arFormats, ushort wArraySize)
 		{
-			ushort result = Module1.ᜀ(wKindOfClipboard, arFormats, wArraySize);
-			return result;
+			return Module1.GetAvailableClipboardFormats(wKindOfClipboard, arFormats, wArraySize);
 		}
 		public static int CanPaste(ushort wKindOfClipboard)
 		{
-			int result = Module1.ᜀ(wKindOfClipboard);
-			return result;
+			return Module1.CanPaste(wKindOfClipboard);
 		}
 		public static void ClearInternalClipboard()
 		{
-			Module1.ahp();
+			Module1.ClearInternalClipboard();
 		}
 	}
 }
@@ -517,7 +509,7 @@ internal struct NativeBlock4E
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-public struct ᜬ
+public struct WindowHandle
 {
 	private int data;
 }
@@ -526,7 +518,7 @@ public struct ᜬ
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size = 16)]
 [NativeCppClass]
-public struct es
+public struct ExtraParameters
 {
 	private int data;
 }
