@@ -4,29 +4,29 @@ using System.Text.RegularExpressions;
 
 /// <summary>
 /// CID to Unicode for the four CJK collections, from Adobe's UCS2 maps that PdfPig carries as
-/// resources. FontKind ᜁ is GB1 (ᜃ()), ᜂ is CNS1 (iq), ᜃ is Japan1 (ip) and ᜄ is Korea1 (ir).
+/// resources, one for each FontReader.FontKind.
 /// </summary>
 internal partial class CharacterEncodings {
 	private static Dictionary<int, int> gb1Map, cns1Map, japan1Map, korea1Map;
 
-	private static int ip(int code) {
+	private static int Japan1ToUnicode(int code) {
 		return Lookup(ref japan1Map, "Japan1", code);
 	}
 
-	private static int iq(int code) {
+	private static int Cns1ToUnicode(int code) {
 		return Lookup(ref cns1Map, "CNS1", code);
 	}
 
-	private static int ᜃ(int code) {
+	private static int Gb1ToUnicode(int code) {
 		return Lookup(ref gb1Map, "GB1", code);
 	}
 
-	private static int ir(int code) {
+	private static int Korea1ToUnicode(int code) {
 		return Lookup(ref korea1Map, "Korea1", code);
 	}
 
 	/// <summary>
-	/// The Unicode of the CID, packed as in FontReader.hp, or 0 when the map lacks it. The map is
+	/// The Unicode of the CID, packed as in FontReader.MapToUnicode, or 0 when the map lacks it. The map is
 	/// read on first use.
 	/// </summary>
 	private static int Lookup(ref Dictionary<int, int> map, string collection, int code) {

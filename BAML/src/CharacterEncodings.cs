@@ -1,25 +1,25 @@
 internal partial class CharacterEncodings {
 	/// <summary>
 	/// Maps one font character code to up to two UTF-16 units, chosen by the reader's encoding and
-	/// font kind. It may set reader.pᜀ as a side effect.
+	/// font kind. It may set reader.HasWideChars as a side effect.
 	/// </summary>
 	internal static char[] ResolveChars(FontReader reader, int code) {
 		ushort mapped;
-		int encoding = reader.hm();
-		// chars[1] is written only in the reader.ht() branch. Every other path returns it as '\0'.
+		int encoding = reader.GetEncoding();
+		// chars[1] is written only in the reader.HasToUnicode() branch. Every other path returns it
+		// as '\0'.
 		char[] chars = new char[2];
 		byte[] gbBytes, kscBytes;
-		char first;
-		if (reader.ht()) {
+		if (reader.HasToUnicode()) {
 			// The value carries up to two UTF-16 units: the low 16 bits become the first char and
 			// the high 16 bits the second. For example, 0x00690066 gives 'f' then 'i'.
-			int value = reader.hp(code);
+			int value = reader.MapToUnicode(code);
 			chars[0] = (char) value;
 			chars[1] = (char) (value >> 16);
 			// A zero first unit with encoding 6 falls back to the same lookup the plain encoding-6
 			// branch uses.
 			if (chars[0] == 0 && encoding == 6) {
-				chars[0] = reader.hq(code);
+				chars[0] = reader.MapCode(code);
 			}
 		}
 		else if (encoding == 1) {
@@ -179,7 +179,7 @@ internal partial class CharacterEncodings {
 			throw new System.ApplicationException("MacExpertEncoding not supported.");
 		}
 		else if (encoding == 6) {
-			chars[0] = reader.hq(code);
+			chars[0] = reader.MapCode(code);
 		}
 		else if (encoding == 7 || encoding == 8) {
 			System.Text.Encoding source = System.Text.Encoding.GetEncoding(936);
@@ -199,7 +199,7 @@ internal partial class CharacterEncodings {
 			// Encodings 4, 5 and 9 to 12, or any of the four font kinds, enter this branch. With
 			// one of those font kinds but an encoding outside 4, 5 and 9 to 12, no inner case
 			// matches and chars[0] stays '\0'.
-			if (encoding == 11 || encoding == 12 || encoding == 9 || encoding == 10 || reader.hn() == FontReader.FontKind.ᜁ || reader.hn() == FontReader.FontKind.ᜂ || reader.hn() == FontReader.FontKind.ᜃ || reader.hn() == FontReader.FontKind.ᜄ) {
+			if (encoding == 11 || encoding == 12 || encoding == 9 || encoding == 10 || reader.GetKind() == FontReader.FontKind.GB1 || reader.GetKind() == FontReader.FontKind.CNS1 || reader.GetKind() == FontReader.FontKind.Japan1 || reader.GetKind() == FontReader.FontKind.Korea1) {
 				if (encoding == 11 || encoding == 12) {
 					System.Text.Encoding source = System.Text.Encoding.GetEncoding(949);
 					System.Text.Encoding unicode = System.Text.Encoding.Unicode;
@@ -215,50 +215,44 @@ internal partial class CharacterEncodings {
 					chars[0] = (char) code;
 				}
 				else if (encoding == 4 || encoding == 5) {
-					if (reader.hn() == FontReader.FontKind.ᜃ) {
-						int value = ip(code);
-						chars[0] = (char) value;
+					if (reader.GetKind() == FontReader.FontKind.Japan1) {
+						chars[0] = (char) Japan1ToUnicode(code);
 					}
-					else if (reader.hn() == FontReader.FontKind.ᜂ) {
-						int value = iq(code);
-						chars[0] = (char) value;
+					else if (reader.GetKind() == FontReader.FontKind.CNS1) {
+						chars[0] = (char) Cns1ToUnicode(code);
 					}
-					else if (reader.hn() == FontReader.FontKind.ᜁ) {
-						int value = ᜃ(code);
-						chars[0] = (char) value;
+					else if (reader.GetKind() == FontReader.FontKind.GB1) {
+						chars[0] = (char) Gb1ToUnicode(code);
 					}
-					else if (reader.hn() == FontReader.FontKind.ᜄ) {
-						int value = ir(code);
-						chars[0] = (char) value;
+					else if (reader.GetKind() == FontReader.FontKind.Korea1) {
+						chars[0] = (char) Korea1ToUnicode(code);
 					}
 				}
 			}
 			else if (chars[0] == 0 && code >= 32) {
-				chars[0] = ((char) code);
+				chars[0] = (char) code;
 			}
 		}
-		if (reader.hv()) {
+		if (reader.HasFinalCheck()) {
 			// This is an exact, case-sensitive string comparison. A match replaces whatever the
 			// encoding branches produced, and it always sets the flag.
-			if (reader.ᜁ() == "ZapfDingbats") {
-				reader.pᜀ = true;
+			if (reader.GetBaseFont() == "ZapfDingbats") {
+				reader.HasWideChars = true;
 				chars[0] = ZapfDingbatsChar(code);
 			}
 			else {
-				first = chars[0];
 				// Only first units from 256 up to 0xEFFF raise the flag. For example, 8364
 				// (0x20AC) sets it, but 0xF020 or any value of 0xF000 and above does not.
-				if (first > 255 && first < 61440) {
+				if (chars[0] > 255 && chars[0] < 61440) {
 					// The flag is only ever set to true here, never cleared, so it stays set
 					// across later calls on the same reader.
-					reader.pᜀ = true;
+					reader.HasWideChars = true;
 				}
 			}
 		}
 		return chars;
 	}
 
-	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U2)]
 	private static char ZapfDingbatsChar(int b) {
 		switch (b) {
 			case 33: {
@@ -1068,7 +1062,6 @@ internal partial class CharacterEncodings {
 		return (char) b;
 	}
 
-	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U2)]
 	private static char WinAnsiChar(int b) {
 		switch (b) {
 			case 128: {
@@ -1182,7 +1175,6 @@ internal partial class CharacterEncodings {
 		return (char) b;
 	}
 
-	[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U2)]
 	private static char MacRomanChar(int b) {
 		// The 128-entry table is allocated and filled on every call.
 		char[] table = new char[128];

@@ -1,14 +1,14 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// The caller's font as ResolveChars reads it. Fill the plain fields; the short-named members are
-/// the ones that callers use.
+/// The caller's font as ResolveChars reads it: fill the plain fields, which ResolveChars reads
+/// through the methods.
 /// </summary>
 internal class FontReader {
 	/// <summary>
-	/// The CJK character collection of a CID font: ᜁ GB1, ᜂ CNS1, ᜃ Japan1, ᜄ Korea1; ᜀ none.
+	/// The CJK character collection of a CID font; None for any other font.
 	/// </summary>
-	internal enum FontKind { ᜀ, ᜁ, ᜂ, ᜃ, ᜄ }
+	internal enum FontKind { None, GB1, CNS1, Japan1, Korea1 }
 
 	// 1 WinAnsi, 2 MacRoman, 3 MacExpert, 4 Identity-H, 5 Identity-V, 6 the font's own encoding,
 	// 7 and 8 GB code page, 9 and 10 UCS-2, 11 and 12 KSC code page.
@@ -24,35 +24,35 @@ internal class FontReader {
 	internal string BaseFont;
 
 	// Set by ResolveChars for ZapfDingbats and for chars from 256 to 0xEFFF.
-	internal bool pᜀ;
+	internal bool HasWideChars;
 
-	internal int hm() {
+	internal int GetEncoding() {
 		return Encoding;
 	}
 
-	internal bool ht() {
+	internal bool HasToUnicode() {
 		return ToUnicode != null;
 	}
 
-	internal int hp(int code) {
+	internal int MapToUnicode(int code) {
 		int value;
 		return ToUnicode.TryGetValue(code, out value) ? value : 0;
 	}
 
-	internal char hq(int code) {
+	internal char MapCode(int code) {
 		char value;
 		return Codes.TryGetValue(code, out value) ? value : '\0';
 	}
 
-	internal FontKind hn() {
+	internal FontKind GetKind() {
 		return Kind;
 	}
 
-	internal bool hv() {
+	internal bool HasFinalCheck() {
 		return FinalCheck;
 	}
 
-	internal string ᜁ() {
+	internal string GetBaseFont() {
 		return BaseFont;
 	}
 }

@@ -26,14 +26,14 @@ namespace BAML.Tests
         [Fact]
         public void ResolveCharsMapsCidsOfEachCjkCollection()
         {
-            // Identity-H with the four collections: ᜁ GB1, ᜂ CNS1, ᜃ Japan1, ᜄ Korea1; CID 1 is the space in each
-            foreach (FontReader.FontKind kind in new[] { FontReader.FontKind.ᜁ, FontReader.FontKind.ᜂ, FontReader.FontKind.ᜃ, FontReader.FontKind.ᜄ })
+            // Identity-H with the four collections; CID 1 is the space in each
+            foreach (FontReader.FontKind kind in new[] { FontReader.FontKind.GB1, FontReader.FontKind.CNS1, FontReader.FontKind.Japan1, FontReader.FontKind.Korea1 })
                 Assert.Equal(' ', CharacterEncodings.ResolveChars(new FontReader { Encoding = 4, Kind = kind }, 1)[0]);
 
-            Assert.Equal('\u4E00', CharacterEncodings.ResolveChars(new FontReader { Encoding = 5, Kind = FontReader.FontKind.ᜃ }, 1200)[0]);
+            Assert.Equal('\u4E00', CharacterEncodings.ResolveChars(new FontReader { Encoding = 5, Kind = FontReader.FontKind.Japan1 }, 1200)[0]);
             // a range that maps to a surrogate pair steps its last unit, so the first one stays
-            Assert.Equal('\uD84A', CharacterEncodings.ResolveChars(new FontReader { Encoding = 5, Kind = FontReader.FontKind.ᜃ }, 0x4508)[0]);
-            Assert.Equal('\uD846', CharacterEncodings.ResolveChars(new FontReader { Encoding = 5, Kind = FontReader.FontKind.ᜂ }, 0x3a33)[0]);
+            Assert.Equal('\uD84A', CharacterEncodings.ResolveChars(new FontReader { Encoding = 5, Kind = FontReader.FontKind.Japan1 }, 0x4508)[0]);
+            Assert.Equal('\uD846', CharacterEncodings.ResolveChars(new FontReader { Encoding = 5, Kind = FontReader.FontKind.CNS1 }, 0x3a33)[0]);
         }
 
         [Fact]
@@ -61,13 +61,13 @@ namespace BAML.Tests
         {
             FontReader dingbats = new FontReader { Encoding = 1, FinalCheck = true, BaseFont = "ZapfDingbats" };
             Assert.Equal('\u2701', CharacterEncodings.ResolveChars(dingbats, 33)[0]);
-            Assert.True(dingbats.pᜀ);
+            Assert.True(dingbats.HasWideChars);
 
             FontReader plain = new FontReader { Encoding = 1, FinalCheck = true, BaseFont = "Helvetica" };
             CharacterEncodings.ResolveChars(plain, 65);
-            Assert.False(plain.pᜀ);
+            Assert.False(plain.HasWideChars);
             CharacterEncodings.ResolveChars(plain, 128);
-            Assert.True(plain.pᜀ);
+            Assert.True(plain.HasWideChars);
         }
     }
 }
