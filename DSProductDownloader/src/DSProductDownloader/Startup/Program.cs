@@ -21,7 +21,7 @@ namespace DSProductDownloader.Startup
         }
 
         [MethodImpl(MethodImplOptions.NoInlining), STAThread]
-        public static void Main(string[] o)
+        public static void Main(string[] args)
         {
             // Must run before any window is created, because SetCompatibleTextRenderingDefault
             // throws once a window exists.
@@ -29,19 +29,19 @@ namespace DSProductDownloader.Startup
             try
             {
                 // With no arguments nothing happens and the program exits.
-                if (o.Length > 0)
+                if (args.Length > 0)
                 {
-                    SetCultureFromArguments(o);
+                    SetCultureFromArguments(args);
                     // The first argument is read both as an ActionType and, when it is not
                     // Install, as a ProductIdentifier.
-                    var s = (ActionType)Conversions.ToInteger(o.GetValue(0));
-                    if (s == ActionType.Install)
+                    var action = (ActionType)Conversions.ToInteger(args[0]);
+                    if (action == ActionType.Install)
                     {
-                        InstallProduct(o);
+                        InstallProduct(args);
                     }
                     else
                     {
-                        ShowAdvertiser(GetProductLongName((ProductIdentifier)Conversions.ToInteger(o.GetValue(0))));
+                        ShowAdvertiser(GetProductLongName((ProductIdentifier)Conversions.ToInteger(args[0])));
                     }
                 }
             }
@@ -55,9 +55,9 @@ namespace DSProductDownloader.Startup
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static string GetCultureName(CultureType o)
+        static string GetCultureName(CultureType culture)
         {
-            switch (o)
+            switch (culture)
             {
                 case CultureType.USEnglish:
                 case CultureType.Default:
@@ -79,25 +79,25 @@ namespace DSProductDownloader.Startup
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static void StartDownload(string o, string s, string t, int u)
+        static void StartDownload(string url, string folder, string fileName, int timeout)
         {
-            DownloadFile(o, s, t, u);
+            DownloadFile(url, folder, fileName, timeout);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static CultureInfo ApplyCulture(string o)
+        static CultureInfo ApplyCulture(string cultureName)
         {
-            var s = new CultureInfo(o);
-            Thread.CurrentThread.CurrentCulture = s;
+            var culture = new CultureInfo(cultureName);
+            Thread.CurrentThread.CurrentCulture = culture;
             // Both are set so that formatting and resource lookups follow the chosen language.
-            Thread.CurrentThread.CurrentUICulture = s;
-            return s;
+            Thread.CurrentThread.CurrentUICulture = culture;
+            return culture;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static void ShowAdvertiser(string o)
+        static void ShowAdvertiser(string productLongName)
         {
-            using (var productAdvertiserForm = new ProductAdvertiserForm(o))
+            using (var productAdvertiserForm = new ProductAdvertiserForm(productLongName))
             {
                 // Blocks until the window closes. The using block then disposes it.
                 productAdvertiserForm.ShowDialog();
@@ -105,14 +105,14 @@ namespace DSProductDownloader.Startup
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static void SetCultureFromArguments(string[] o)
+        static void SetCultureFromArguments(string[] args)
         {
             CultureType cultureType;
             try
             {
                 // The culture is always the last argument, and only when there are two or more. A
                 // non-numeric value falls back to Default.
-                cultureType = (CultureType)Conversions.ToInteger(Interaction.IIf(o.Length > 1, RuntimeHelpers.GetObjectValue(o.GetValue(o.Length - 1)), CultureType.Default));
+                cultureType = (CultureType)Conversions.ToInteger(Interaction.IIf(args.Length > 1, args[args.Length - 1], CultureType.Default));
             }
             catch (InvalidCastException ex)
             {
@@ -125,26 +125,26 @@ namespace DSProductDownloader.Startup
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static void InstallProduct(string[] o)
+        static void InstallProduct(string[] args)
         {
-            switch (o.Length)
+            switch (args.Length)
             {
                 case 3:
                     {
-                        LaunchProduct((ProductIdentifier)Conversions.ToInteger(o.GetValue(1)));
+                        LaunchProduct((ProductIdentifier)Conversions.ToInteger(args[1]));
                         break;
                     }
 
                 case 4:
                     {
-                        LaunchProduct((ProductIdentifier)Conversions.ToInteger(o.GetValue(1)), o.GetValue(2).ToString());
+                        LaunchProduct((ProductIdentifier)Conversions.ToInteger(args[1]), args[2]);
                         break;
                     }
 
                 case 5:
                     {
                         // Arguments 2 and 3 are joined with a separator into one launch argument.
-                        LaunchProduct((ProductIdentifier)Conversions.ToInteger(o.GetValue(1)), o.GetValue(2).ToString() + CWthX4iNXlSXACSEIN.StringTable.Aj7Vt3iPH(274) + o.GetValue(3).ToString());
+                        LaunchProduct((ProductIdentifier)Conversions.ToInteger(args[1]), args[2] + CWthX4iNXlSXACSEIN.StringTable.Aj7Vt3iPH(274) + args[3]);
                         break;
                     }
 
@@ -152,7 +152,7 @@ namespace DSProductDownloader.Startup
                     {
                         // Reads indexes 1 to 4, and lengths 3 to 5 never reach here, so this path
                         // needs six or more arguments.
-                        StartDownload(o.GetValue(1).ToString(), o.GetValue(2).ToString(), o.GetValue(3).ToString(), Convert.ToInt32(RuntimeHelpers.GetObjectValue(o.GetValue(4))));
+                        StartDownload(args[1], args[2], args[3], Convert.ToInt32(args[4]));
                         break;
                     }
             }
