@@ -158,10 +158,10 @@ internal class PdfTextConverter
 
                 xml.Append("<line" +
                     " page=" + "\"" + page + "\"" +
-                    " xpos=" + "\"" + Math.Round((double)chars[first].X, 2) + "\"" +
-                    " ypos=" + "\"" + Math.Round((double)chars[first].Y, 2) + "\"" +
-                    " width=" + "\"" + Math.Round((double)width, 2) + "\"" +
-                    " height=" + "\"" + Math.Round((double)height, 2) + "\"" +
+                    " xpos=" + "\"" + Math.Round(chars[first].X, 2) + "\"" +
+                    " ypos=" + "\"" + Math.Round(chars[first].Y, 2) + "\"" +
+                    " width=" + "\"" + Math.Round(width, 2) + "\"" +
+                    " height=" + "\"" + Math.Round(height, 2) + "\"" +
                     " text=" + "\"");
 
                 int character = 0;
@@ -972,7 +972,7 @@ internal class PdfTextConverter
 
                         // y of the line before
                         int back = index - 1;
-                        while (back > 0 && (double)chars[back].Y == (double)currentY)
+                        while (back > 0 && chars[back].Y == currentY)
                             back--;
 
                         float previousY = currentY;
@@ -981,15 +981,15 @@ internal class PdfTextConverter
 
                         // y of the line before that
                         back--;
-                        while (back > 0 && (double)chars[back].Y == (double)previousY)
+                        while (back > 0 && chars[back].Y == previousY)
                             back--;
 
                         float beforeY = currentY;
                         if (back > 0)
                             beforeY = chars[back].Y;
 
-                        float jump = Math.Abs((float)((double)currentY - (double)previousY));
-                        float gap = Math.Abs((float)((double)previousY - (double)beforeY));
+                        float jump = Math.Abs(currentY - previousY);
+                        float gap = Math.Abs(previousY - beforeY);
 
                         split = false;
 
@@ -1077,7 +1077,7 @@ internal class PdfTextConverter
 
                 // A gap of more than 2 points after the previous char on the same row gets a
                 // space, so words do not run together.
-                if (Math.Abs((float)((double)current.Y - (double)previous.Y)) < 3.0 && (float)((double)current.X - (double)previous.X - (double)previous.Width) > 2f)
+                if (Math.Abs(current.Y - previous.Y) < 3.0 && (float)((double)current.X - (double)previous.X - (double)previous.Width) > 2f)
                 {
                     append = true;
                 }
@@ -1128,7 +1128,7 @@ internal class PdfTextConverter
         space.Char = ' ';
         // The space is placed right after the previous glyph. It never ends a line and has no
         // paragraph format.
-        space.X = (float)((double)glyph.Width + (double)glyph.X);
+        space.X = glyph.Width + glyph.X;
 
         space.EndOfLine = false;
         space.FormatIndex = -1;
@@ -1215,10 +1215,10 @@ internal class PdfTextConverter
         // previous char, within the previous char's size vertically, and between 40% and 100% of
         // the previous size. The last char of the list is never checked.
         if (index < chars.Count - 1
-            && (double)currentY != (double)previousY
-            && (double)previousX < (double)currentX
-            && (double)Math.Abs((float)((double)currentY - (double)previousY)) < (double)previousSize
-            && (double)currentSize < (double)previousSize
+            && currentY != previousY
+            && previousX < currentX
+            && Math.Abs(currentY - previousY) < previousSize
+            && currentSize < previousSize
             && currentSize > previousSize * 0.4)
         {
             int last = index;
@@ -1229,7 +1229,7 @@ internal class PdfTextConverter
                 int next = index + 1;
                 do
                 {
-                    if ((double)currentSize != (double)chars[next].Size || (double)currentY != (double)chars[next].Y)
+                    if (currentSize != chars[next].Size || currentY != chars[next].Y)
                         break;
 
                     last++;
@@ -1245,7 +1245,7 @@ internal class PdfTextConverter
                 return false;
 
             // assign shift and row
-            int shift = (int)((float)((double)previousY - (double)currentY) * 20.0);
+            int shift = (int)((previousY - currentY) * 20.0);
 
             int position = index;
             do
@@ -1282,7 +1282,7 @@ internal class PdfTextConverter
             do
             {
                 // Collects at most four chars of the same size and y after the start.
-                if (next - index - 1 > 3 || (double)currentSize != (double)chars[next].Size || (double)currentY != (double)chars[next].Y)
+                if (next - index - 1 > 3 || currentSize != chars[next].Size || currentY != chars[next].Y)
                     break;
 
                 last++;
@@ -1304,14 +1304,14 @@ internal class PdfTextConverter
                     // Moves the group to the row of the char after it only when that char is
                     // larger and its y differs by less than its own size, such as a small lead-in
                     // before a larger line.
-                    if ((double)chars[after].Y != (double)currentY)
-                        if ((double)Math.Abs((float)((double)chars[after].Y - (double)currentY)) < (double)afterSize)
-                            if ((double)afterSize > (double)currentSize)
+                    if (chars[after].Y != currentY)
+                        if (Math.Abs(chars[after].Y - currentY) < afterSize)
+                            if (afterSize > currentSize)
                             {
                                 int position = index;
                                 if (index <= last)
                                 {
-                                    int shift = (int)((float)((double)afterY - (double)currentY) * 20.0);
+                                    int shift = (int)((afterY - currentY) * 20.0);
                                     do
                                     {
                                         chars[position].VerticalShift = shift;
@@ -1604,19 +1604,19 @@ internal class PdfTextConverter
                     // Three lines are justified when both their left and right edges agree within
                     // 4 points. The fourth line, often the short last line of the paragraph, is
                     // marked with them.
-                    if (Math.Abs((float)((double)chars[first[0]].X - chars[second[0]].X)) < 4f)
-                        if (Math.Abs((float)((double)chars[second[0]].X - chars[third[0]].X)) < 4f)
+                    if (Math.Abs(chars[first[0]].X - chars[second[0]].X) < 4f)
+                        if (Math.Abs(chars[second[0]].X - chars[third[0]].X) < 4f)
                         {
                             int firstLast = first[first.Length - 1];
                             int secondLast = second[second.Length - 1];
                             int thirdLast = third[third.Length - 1];
 
-                            float firstRight = (float)(chars[firstLast].X + (double)chars[firstLast].Width);
-                            float secondRight = (float)(chars[secondLast].X + (double)chars[secondLast].Width);
-                            float thirdRight = (float)(chars[thirdLast].X + (double)chars[thirdLast].Width);
+                            float firstRight = chars[firstLast].X + chars[firstLast].Width;
+                            float secondRight = chars[secondLast].X + chars[secondLast].Width;
+                            float thirdRight = chars[thirdLast].X + chars[thirdLast].Width;
 
-                            if (Math.Abs((float)((double)firstRight - (double)secondRight)) < 4f)
-                                if (Math.Abs((float)((double)secondRight - (double)thirdRight)) < 4f)
+                            if (Math.Abs(firstRight - secondRight) < 4f)
+                                if (Math.Abs(secondRight - thirdRight) < 4f)
                                 {
                                     int[][] rows = { first, second, third, fourth };
 
@@ -1752,7 +1752,7 @@ internal class PdfTextConverter
                         else
                         {
                             Span span = current[count - 1];
-                            span.Length = (float)((double)chars[indexes[position]].Width + (double)span.Length);
+                            span.Length = chars[indexes[position]].Width + span.Length;
                         }
 
                         position++;
@@ -1928,21 +1928,21 @@ internal class PdfTextConverter
                                 // Gap limits scale with the font size. For a 10 pt font, unit is
                                 // 1, a medium gap is more than 4 points and a wide gap more than 8
                                 // points.
-                                float unit = (float)(chars[before].Size / 10f);
-                                float medium = (float)(unit * 4f);
-                                float wide = (float)(unit * 8f);
+                                float unit = chars[before].Size / 10f;
+                                float medium = unit * 4f;
+                                float wide = unit * 8f;
 
                                 bool convert = true;
-                                if (!((double)gap > (double)wide))
+                                if (!(gap > wide))
                                 {
                                     // A gap over 8 units always becomes a tab. A gap over 4 units
                                     // in a tabular first segment also becomes a tab. Other gaps
                                     // become a tab only when a shape lies between the two chars.
-                                    if (!((double)gap > (double)medium) || !lines[lineIndex].Segments[0].IsTabular)
+                                    if (!(gap > medium) || !lines[lineIndex].Segments[0].IsTabular)
                                     {
                                         float afterY = chars[after].Y;
                                         float afterX = chars[after].X;
-                                        float beforeRight = (float)(chars[before].X + (double)chars[before].Width);
+                                        float beforeRight = chars[before].X + chars[before].Width;
                                         int page = chars[after].Page;
                                         int top = (int)(afterY * 20.0);
                                         int left = (int)(beforeRight * 20.0);
@@ -1954,7 +1954,7 @@ internal class PdfTextConverter
 
                                 if (convert)
                                 {
-                                    float offset = (float)((double)chars[after].X - chars[first].X);
+                                    float offset = chars[after].X - chars[first].X;
                                     // Tab positions are in twips, measured from the first char of
                                     // the line.
                                     tabs[tabCount] = (int)(offset * 20.0);
@@ -2029,14 +2029,14 @@ internal class PdfTextConverter
                         if (chars[indexes[position]].Char != '\t')
                         {
                             double nextX = chars[indexes[position + 1]].X;
-                            textWidth = (float)((double)Math.Abs((float)(nextX - chars[indexes[position]].X)) + (double)textWidth);
+                            textWidth = Math.Abs((float)(nextX - chars[indexes[position]].X)) + textWidth;
                         }
 
                         position++;
                     }
                     while (position <= last - 1);
 
-                textWidth = (float)((double)chars[indexes[last]].Width + (double)textWidth);
+                textWidth = chars[indexes[last]].Width + textWidth;
 
                 // width of the line rendered with the system fonts
                 float measuredWidth = 0f;
@@ -2061,7 +2061,7 @@ internal class PdfTextConverter
                         {
                             // A run holds the chars in a row with the same size and font name, so
                             // each run is measured with one GDI+ font.
-                            if ((double)glyph.Size != chars[indexes[position]].Size || glyph.FontName != chars[indexes[position]].FontName)
+                            if (glyph.Size != chars[indexes[position]].Size || glyph.FontName != chars[indexes[position]].FontName)
                                 break;
 
                             if (chars[indexes[position]].Char != '\t')
@@ -2084,7 +2084,7 @@ internal class PdfTextConverter
                     SizeF measured = graphics.MeasureString(run.ToString(), font, new PointF(0f, 0f), StringFormat.GenericTypographic);
                     font.Dispose();
 
-                    measuredWidth = (float)((double)measured.Width + (double)measuredWidth);
+                    measuredWidth = measured.Width + measuredWidth;
                     run.Remove(0, run.Length);
                 }
 
@@ -2093,14 +2093,14 @@ internal class PdfTextConverter
                     // For example, a 90 pt PDF width against a 100 pt measured width gives a scale
                     // of 0.9 and all sizes of the line shrink by 10%. The scale never goes below
                     // 0.2, and lines within 5% are left unchanged.
-                    float scale = Math.Max((float)((double)textWidth / (double)measuredWidth), 0.2f);
+                    float scale = Math.Max(textWidth / measuredWidth, 0.2f);
                     if (scale < 0.95f)
                     {
                         int index = 0;
                         if (0 <= last)
                             do
                             {
-                                chars[indexes[index]].Size = (float)((double)chars[indexes[index]].Size * (double)scale);
+                                chars[indexes[index]].Size = chars[indexes[index]].Size * scale;
                                 index++;
                             }
                             while (index <= last);
@@ -2127,7 +2127,7 @@ internal class PdfTextConverter
             {
                 // Truncates to half points after adding 0.2. For example, 10.3 * 2 + 0.2 = 20.8
                 // gives 20, so 10.0; 10.4 * 2 + 0.2 = 21.0 gives 21, so 10.5.
-                float size = (float)((int)(chars[index].Size * 2.0 + 0.2) * 0.5f);
+                float size = (int)(chars[index].Size * 2.0 + 0.2) * 0.5f;
                 chars[index].Size = size;
 
                 index++;
@@ -2503,7 +2503,7 @@ internal class PdfTextConverter
         double targetWidth = lines[target].Width;
 
         float right = Math.Max((float)(lines[target].Left + targetWidth), (float)(lines[source].Left + sourceWidth));
-        lines[target].Width = (float)((double)right - (double)minLeft);
+        lines[target].Width = right - minLeft;
 
         lines[target].Left = Math.Min(lines[target].Left, lines[source].Left);
 
@@ -2538,7 +2538,7 @@ internal class PdfTextConverter
 
                     // Two intervals overlap only when each starts above the other's bottom;
                     // touching edges do not count.
-                    if (top < (double)lines[other].Top + otherHeight)
+                    if (top < lines[other].Top + otherHeight)
                     {
                         double otherTop = lines[other].Top;
                         double height = lines[index].Height;
@@ -2741,7 +2741,7 @@ internal class PdfTextConverter
                         Span span = others[other];
                         float start = span.Start;
 
-                        if ((double)start < (double)middle && (double)span.Length + (double)start > middle)
+                        if (start < middle && (double)span.Length + (double)start > middle)
                             return false;
 
                         other++;
@@ -2774,7 +2774,7 @@ internal class PdfTextConverter
                 int other = 0;
                 do
                 {
-                    if (Math.Abs((float)((double)spans[index].Start - (double)others[other].Start)) < 1f)
+                    if (Math.Abs(spans[index].Start - others[other].Start) < 1f)
                     {
                         matches++;
                         break;
@@ -2813,7 +2813,7 @@ internal class PdfTextConverter
             if (0 < otherCount)
                 do
                 {
-                    if (Math.Abs((float)((double)spans[index].Start - (double)others[other].Start)) < 1f)
+                    if (Math.Abs(spans[index].Start - others[other].Start) < 1f)
                     {
                         matches++;
                         break;
