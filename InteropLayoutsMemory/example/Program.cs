@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using NorvoZo;
 
 /// <summary>
-/// Calls each ImageControl job and prints the results.
+/// Calls each ImageControl function and prints the results.
 /// </summary>
 internal static unsafe class Program
 {
