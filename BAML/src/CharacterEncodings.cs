@@ -253,8 +253,8 @@ internal partial class CharacterEncodings {
 		return chars;
 	}
 
-	private static char ZapfDingbatsChar(int b) {
-		switch (b) {
+	private static char ZapfDingbatsChar(int code) {
+		switch (code) {
 			case 33: {
 				return '✁';
 			}
@@ -1059,11 +1059,11 @@ internal partial class CharacterEncodings {
 				return '➾';
 			}
 		}
-		return (char) b;
+		return (char) code;
 	}
 
-	private static char WinAnsiChar(int b) {
-		switch (b) {
+	private static char WinAnsiChar(int code) {
+		switch (code) {
 			case 128: {
 				return '€';
 			}
@@ -1172,10 +1172,10 @@ internal partial class CharacterEncodings {
 				return 'Ÿ';
 			}
 		}
-		return (char) b;
+		return (char) code;
 	}
 
-	private static char MacRomanChar(int b) {
+	private static char MacRomanChar(int code) {
 		// The 128-entry table is allocated and filled on every call.
 		char[] table = new char[128];
 		table[0] = 'Ä';
@@ -1306,13 +1306,13 @@ internal partial class CharacterEncodings {
 		table[125] = '˝';
 		table[126] = '˛';
 		table[127] = 'ˇ';
-		// A negative b also lands here and wraps when cast, so -1 returns U+FFFF.
-		if (b < 128) {
-			return (char) b;
+		// A negative code also lands here and wraps when cast, so -1 returns U+FFFF.
+		if (code < 128) {
+			return (char) code;
 		}
-		if (b < 256) {
-			// For example, b = 165 reads table[37], which is '•'.
-			return table[b - 128];
+		if (code < 256) {
+			// For example, code 165 reads table[37], which is '•'.
+			return table[code - 128];
 		}
 		return ' ';
 	}
