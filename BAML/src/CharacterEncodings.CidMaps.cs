@@ -26,8 +26,8 @@ internal partial class CharacterEncodings {
 	}
 
 	/// <summary>
-	/// The Unicode of the CID, packed as in FontReader.MapToUnicode, or 0 when the map lacks it. The map is
-	/// read on first use.
+	/// The Unicode of the CID, packed as in FontReader.MapToUnicode, or 0 when the map lacks it.
+	/// The map is read on first use.
 	/// </summary>
 	private static int Lookup(ref Dictionary<int, int> map, string collection, int code) {
 		if (map == null) {
